@@ -201,3 +201,6 @@ internal static class InHand
         return packet != null && packet.BulletsInPack > 0;
     }
 }
+
+/// <summary>The kinds of thing a player can have in hand.</summary>
+internal enum Held { Nothing, Melee, Foam, Gun, Tracker, Placer, Pack, Syringe, Throwable, LockMelter, Carried }

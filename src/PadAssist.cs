@@ -59,6 +59,9 @@ public class Players
     /// <summary>The controller a player is driven by: for player 1 the device in use, for others none.</summary>
     public virtual InputDevice? PadOf(int n) => n == 1 ? Active() : null;
 
+    /// <summary>Player 1's communication menu of the game's own HUD (issue "Comms" fills this in).</summary>
+    public virtual PUI_CommunicationMenu? CommsOf(int n) => null;
+
     public virtual bool Enter(int n) => n == 1;
     public virtual void Exit(int n) { }
 

@@ -353,3 +353,12 @@ public static class Settings
     internal static string WestOf(int n) => NamesOf(n) switch { ButtonNames.Nintendo => "Y", ButtonNames.PlayStation => "Square", _ => "X" };
     internal static string NorthOf(int n) => NamesOf(n) switch { ButtonNames.Nintendo => "X", ButtonNames.PlayStation => "Triangle", _ => "Y" };
 }
+
+// The button names shown, in the order the CONTROLLERS row lists them.
+public enum ButtonNames { Xbox, Nintendo, PlayStation }
+
+// A player's own button names: Default follows [Controller] names, the others are ButtonNames + 1.
+public enum PlayerNames { Default, Xbox, Nintendo, PlayStation }
+
+// The part of an enemy the aim assist aims at.
+public enum AimAt { WeakSpot, Head, Body }

@@ -7,6 +7,7 @@ using HarmonyLib;
 using LevelGeneration;
 using Player;
 using UnityEngine;
+using Key = PadAssist.Pad.Key;
 
 namespace PadAssist
 {

@@ -1,0 +1,7 @@
+namespace PadAssist
+{
+    internal static partial class TerminalPad
+    {
+        private static bool Alive(Session s) => false;
+    }
+}
