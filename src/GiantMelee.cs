@@ -92,7 +92,7 @@ internal static class GiantMelee
         if (active == null || allowed == null || active.Count > 3) return false;
 
         // The arm parts of an enemy that needs its arms to move are left alone.
-        if ((((int)dc!.m_bodyPart) & 0x3C) != 0)
+        if (((1 << (int)dc!.m_bodyPart) & 0x3C) != 0)
         {
             var needsArms = false;
             try

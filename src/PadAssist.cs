@@ -59,14 +59,28 @@ public class Players
     /// <summary>The controller a player is driven by: for player 1 the device in use, for others none.</summary>
     public virtual InputDevice? PadOf(int n) => n == 1 ? Active() : null;
 
-    /// <summary>Player 1's communication menu of the game's own HUD (issue "Comms" fills this in).</summary>
-    public virtual PUI_CommunicationMenu? CommsOf(int n) => null;
+    /// <summary>Player 1's communication menu of the game's own HUD, found once and kept while that HUD stands.</summary>
+    public virtual PUI_CommunicationMenu? CommsOf(int n)
+    {
+        PlayerGuiLayer hud = n == 1 ? GuiManager.PlayerLayer : null;
+        if (hud == null)
+        {
+            return null;
+        }
+        // Searched again only under another HUD, or where the one found is gone.
+        if (hud.Pointer != _menuRoot || _menu == null)
+        {
+            _menuRoot = hud.Pointer;
+            _menu = hud.GetComponentInChildren<PUI_CommunicationMenu>(true);
+        }
+        return _menu;
+    }
 
     public virtual bool Enter(int n) => n == 1;
     public virtual void Exit(int n) { }
 
     public virtual bool CommsAllowed(int n, bool opening) =>
-        !opening || FocusStateManager.CurrentState == eFocusState.Map;
+        !opening || FocusStateManager.CurrentState == eFocusState.FPS;
 
     public Players()
     {

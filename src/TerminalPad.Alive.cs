@@ -2,6 +2,15 @@ namespace PadAssist
 {
     internal static partial class TerminalPad
     {
-        private static bool Alive(Session s) => false;
+        // The session holds while its terminal stands, its own player still uses it, and the game is in a level;
+        // players are the same by their native object, as two wrappers of one player are not the same wrapper.
+        private static bool Alive(Session s)
+        {
+            var t = s.T;
+            if (t == null || t.WasCollected || s.P == null) return false;
+            var user = t.m_localInteractionSource;
+            return user != null && user.Pointer == s.P.Pointer &&
+                GameStateManager.CurrentStateName == eGameStateName.InLevel;
+        }
     }
 }

@@ -1,0 +1,94 @@
+using System.IO;
+using PadAssist;
+using Xunit;
+using InControl;
+
+namespace Tests;
+
+// Issue 8: the buttons in the game's HUD, beside the inventory lines, the flashlight and under the objectives.
+public class HudTests
+{
+    // A fresh level with the gun in hand and the pad used last (D-pad up takes the main weapon out).
+    static string Level(string then = "") => Game.Run("level\npress Up\nframes 10\n" + then + "show hud");
+
+    static Player.PlayerAgent Agent => Player.PlayerManager.GetLocalPlayerAgent();
+
+    [Fact]
+    public void Each_line_the_flashlight_and_the_row_under_the_objectives_show_their_buttons()
+    {
+        string said = Level();
+        Assert.Contains("game: hud GearSpecial: RB ", said);
+        Assert.Contains("game: hud GearMelee: LB ", said);
+        Assert.Contains("GearClass D-Pad Down at", said);
+        Assert.Contains("ResourcePack D-Pad Down at", said);
+        Assert.Contains("Consumable D-Pad Down at", said);
+        Assert.Contains("flashlight D-Pad Left", said);
+        Assert.Contains("game: hud flashlight: (icon)", said);
+        Assert.Contains("game: hud under the objectives: Map | Back Talk | R3 Ping | L3 Sprint | A Jump | B Crouch", said);
+        Assert.Contains("(in hand): (icon) ", said);
+        Assert.Contains("; below: RT Fire | LT Aim | X Reload\n", said);
+    }
+
+    [Fact]
+    public void Reload_is_lit_with_the_magazine_empty_and_ammo_left()
+    {
+        Level();
+        Player.PlayerBackpackManager.TryGetBackpack(Agent.Owner, out var pack);
+        var reserve = pack.AmmoStorage.GetInventorySlotAmmo(Agent.Inventory.WieldedSlot);
+        Agent.Inventory.WieldedItem.Clip = 0;
+        reserve.BulletsInPack = 20;
+        Assert.Contains("X Reload (lit)", Game.Run("frames 10\nshow hud"));
+        reserve.BulletsInPack = 0;
+        Assert.Contains("below: RT Fire | LT Aim | X Reload\n", Game.Run("frames 10\nshow hud"));
+    }
+
+    [Fact]
+    public void A_renamed_button_shows_under_its_new_name()
+    {
+        Buttons.Set(1, Buttons.Act.Jump, InputControlType.Action3);
+        try
+        {
+            string said = Level();
+            Assert.Contains("L3 Sprint | X Jump | B Crouch", said);
+            Assert.Contains("below: RT Fire | LT Aim | A Reload\n", said);
+        }
+        finally { Buttons.Reset(1); }
+    }
+
+    [Fact]
+    public void With_the_keyboard_used_last_the_marks_hide()
+    {
+        Level();
+        string said = Game.Run("keyboard\nframes 10\nshow hud");
+        Assert.Contains("game: hud under the objectives: nothing", said);
+        Assert.Contains("game: hud flashlight: nothing", said);
+        Assert.Contains("game: hud GearSpecial: nothing ", said);
+    }
+
+    [Fact]
+    public void With_buttons_on_HUD_off_they_hide()
+    {
+        string was = File.ReadAllText(Game.Config);
+        try
+        {
+            Level();
+            File.WriteAllText(Game.Config, was.Replace("Player 1 buttons on HUD = true", "Player 1 buttons on HUD = false"));
+            Assert.Contains("game: hud under the objectives: nothing", Game.Run("frames 70\nshow hud"));
+        }
+        finally
+        {
+            File.WriteAllText(Game.Config, was);
+            Game.Run("frames 70");
+        }
+    }
+
+    [Fact]
+    public void Marks_follow_the_HUD_onto_another_layer()
+    {
+        Level();
+        GuiManager.PlayerLayer.gameObject.layer = 9;
+        Game.Run("frames 2");
+        foreach (var t in GuiManager.PlayerLayer.GetComponentsInChildren<UnityEngine.Transform>(true))
+            if (t.gameObject.name.StartsWith("PadAssist")) Assert.Equal(9, t.gameObject.layer);
+    }
+}
