@@ -1,5 +1,6 @@
 // The local player's HUD as the game lays it out (inventory lines, the flashlight's icon, the objectives) and its
 // communication menu; `show hud` and `show comms` read them back as a player sees them.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Player;
@@ -62,7 +63,7 @@ public partial class Host
         // The communication menu, shut: categories with lines, one category empty, one line at the top.
         Localization.Text.Texts.TryAdd(1467, "COMMUNICATION");
         var menu = hud.CommunicationMenu = Made("communication menu", hud.transform, 0, 100).AddComponent<PUI_CommunicationMenu>();
-        menu.m_title = Text(Made("title", menu.transform), "title", "", 24);
+        menu.m_title = Text(menu.gameObject, "title", "", 24);
         menu.m_menu = new CommunicationMenu { m_controller = new CommunicationController { m_root = Category("", Category("Orders",
             Line("Follow me"), Line("Hold this position"), Line("Go ahead")), Category("Answers", Line("Yes"), Line("No"), Line("Thanks")),
             Category("Resources"), Line("Need help")) } };
@@ -141,9 +142,18 @@ public partial class Host
         {
             var t = m.GetComponentInChildren<TextMeshPro>();
             var icon = m.GetComponentInChildren<SpriteRenderer>();
-            return (t != null && t.text.Length > 0 ? t.text : "(icon)") + (icon != null && icon.color == Orange ? " (lit)" : "");
+            return (t != null && t.text.Length > 0 ? t.text : IconOf(icon)) + (icon != null && icon.color == Orange ? " (lit)" : "");
         }).ToList();
         return all.Count > 0 ? string.Join(" | ", all) : "nothing";
+    }
+
+    // The icon a mark shows, by its cell on the plug-in's icon sheet (a D-pad button has no words).
+    static string IconOf(SpriteRenderer r)
+    {
+        var s = r != null ? r.sprite : null;
+        if (s == null) return "(icon)";
+        var cell = ((int)s.rect.x, s.texture.height - (int)s.rect.y - (int)s.rect.height);
+        return Enum.GetValues<PadAssist.Drawing.Icon>().Where(i => PadAssist.Drawing.Cell(i) == cell).Select(i => "(" + i + ")").FirstOrDefault() ?? "(icon)";
     }
 
     static void ShowComms(PUI_CommunicationMenu menu)

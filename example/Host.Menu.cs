@@ -11,9 +11,9 @@ namespace Example;
 
 public partial class Host
 {
-    // Each button's name and place on the page; the panel covers NEWS while it is open.
+    // Each button's name and place on the page (BACK on the menu bar beside it); the panel covers NEWS while it is open.
     static readonly (string Name, float X, float Y)[] MenuButtons =
-        { ("PLAY", 0, 200), ("LOADOUT", -450, 0), ("SETTINGS", 0, 0), ("ONLINE", 450, 0), ("QUIT", 0, -300), ("NEWS", 450, -300) };
+        { ("BACK", -800, 480), ("PLAY", 0, 200), ("LOADOUT", -450, 0), ("SETTINGS", 0, 0), ("ONLINE", 450, 0), ("QUIT", 0, -300), ("NEWS", 450, -300) };
     static readonly MethodInfo PageUpdate = typeof(CM_PageBase).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 
     GameObject _menu;
@@ -49,8 +49,11 @@ public partial class Host
         if (canvas == null || page.m_cursor == null) return;
         RaycastHit2D hit = default;
         var under = canvas.Raycast(page.m_cursor.transform.position, ref hit) ? hit.collider.GetComponent<CM_Item>() : null;
-        foreach (var item in page.GetComponentsInChildren<CM_Item>()) item.m_isHovering = item == under;
+        foreach (var item in Items(page)) item.m_isHovering = item == under;
     }
+
+    static CM_Item[] Items(CM_PageBase page) =>
+        page.GetComponentsInChildren<CM_Item>().Concat(page.m_menuBar?.GetComponentsInChildren<CM_Item>() ?? new CM_Item[0]).ToArray();
 
     partial void MenuCommand(string[] w, ref bool done)
     {
@@ -80,9 +83,10 @@ public partial class Host
         page.m_screenResVec2 = new Vector2(1920, 1080);
         page.m_cursor = Child<CM_Cursor>(page.transform, "cursor", 0, 0, -5);
         CM_PageBase.m_cursorPos = Vector2.zero;
+        page.m_menuBar = Child<CM_MenuBar>(_menu.transform, "menu bar", 0, 0, 0);
         foreach (var (name, x, y) in MenuButtons)
         {
-            var item = Child<CM_Item>(page.transform, name, x, y, 0);
+            var item = Child<CM_Item>(name == "BACK" ? page.m_menuBar.transform : page.transform, name, x, y, 0);
             item.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(300, 80);
             Child<TMPro.TextMeshPro>(item.transform, "text", 0, 0, 0).text = name;
         }
@@ -110,9 +114,9 @@ public partial class Host
         var page = layer?.GetPage(layer.m_currentPageEnum);
         if (page == null) { Say("no menu"); return; }
         var at = page.m_cursor.LocalPos;
-        var on = page.GetComponentsInChildren<CM_Item>().FirstOrDefault(i => i.m_isHovering);
+        var on = Items(page).FirstOrDefault(i => i.m_isHovering);
         Say($"menu page {layer.m_currentPageEnum}, focus {FocusStateManager.CurrentState}, cursor at ({at.x:0}, {at.y:0}) on {(on != null ? on.name : "nothing")}");
-        Say("buttons: " + string.Join(", ", page.GetComponentsInChildren<CM_Item>().Select(i => $"{i.name} at ({i.transform.localPosition.x:0}, {i.transform.localPosition.y:0})")));
+        Say("buttons: " + string.Join(", ", Items(page).Select(i => $"{i.name} at ({i.transform.localPosition.x:0}, {i.transform.localPosition.y:0})")));
         Say($"panel: {(_panel != null && _panel.gameObject.activeSelf ? "open" : "closed")}");
     }
 }

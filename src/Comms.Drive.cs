@@ -47,7 +47,9 @@ public static partial class Comms
         st.Up = up;
         st.Down = down;
         float now = Time.unscaledTime;
-
+        // Player 1's game hears the Comms action let go before it can open again.
+        if (Ended(n, st, pad, menu))
+            return;
         if (!Open[n])
         {
             if (backNow && MayOpen(n, menu))
@@ -93,23 +95,29 @@ public static partial class Comms
             Pick(menu, n, st);
         else if (bNow)
             Back(menu, n, st);
-        else if (upNow || downNow)
-        {
-            Move(menu, upNow ? -1 : 1);
-            st.Next = now + FirstRepeat;
-        }
-        else if ((up || down) && now >= st.Next)
+        else if (upNow || downNow || ((up || down) && now >= st.Next))
         {
             Move(menu, up ? -1 : 1);
-            st.Next = now + Repeat;
+            st.Next = now + (upNow || downNow ? FirstRepeat : Repeat);
+            // A note of an empty category is for the line it was picked on.
+            if (st.Noted)
+            {
+                st.Noted = false;
+                Title(menu, st);
+            }
         }
 
-        // A line said, or B at the first lines: the game's menu is down.
-        if (!menu.m_active)
-        {
-            Closed(n, st, pad);
-            Say(n, st, "the menu closed");
-        }
+        Ended(n, st, pad, menu);
+    }
+
+    /// <summary>A menu the game has taken down (a line said, B at the first lines, a new HUD) ends.</summary>
+    private static bool Ended(int n, State st, InputDevice pad, PUI_CommunicationMenu menu)
+    {
+        if (!Open[n] || !Stood[n] || menu.m_active)
+            return false;
+        Closed(n, st, pad);
+        Say(n, st, "the menu closed");
+        return true;
     }
 
     private static bool Down(InputDevice pad, InputControlType c) =>

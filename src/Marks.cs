@@ -19,23 +19,13 @@ internal sealed partial class Marks
         if (Gone(_inv) || _inv.Pointer != inv.Pointer)
         {
             // The old marks stood on the old HUD; new ones are made on this one.
-            foreach (Slot s in _slots)
+            foreach (Mark m in Every())
             {
-                PutAway(s.Small);
-                PutAway(s.InHand);
+                PutAway(m);
             }
             _slots.Clear();
-            for (int i = 0; i < _line.Length; i++)
-            {
-                PutAway(_line[i]);
-                _line[i] = null;
-            }
-            for (int i = 0; i < _rest.Length; i++)
-            {
-                PutAway(_rest[i]);
-                _rest[i] = null;
-            }
-            PutAway(_light);
+            System.Array.Clear(_line, 0, _line.Length);
+            System.Array.Clear(_rest, 0, _rest.Length);
             _light = null;
             _inv = inv;
             _root = hud.transform;
@@ -51,23 +41,16 @@ internal sealed partial class Marks
         if (layer != _layer)
         {
             _layer = layer;
-            foreach (Slot s in _slots)
-            {
-                Relayer(s.Small, layer);
-                Relayer(s.InHand, layer);
-            }
-            foreach (Mark m in _line)
+            foreach (Mark m in Every())
             {
                 Relayer(m, layer);
             }
-            foreach (Mark m in _rest)
-            {
-                Relayer(m, layer);
-            }
-            Relayer(_light, layer);
         }
         return true;
     }
+
+    private IEnumerable<Mark> Every() =>
+        _slots.SelectMany(s => new[] { s.Small, s.InHand }).Concat(_line).Concat(_rest).Append(_light);
 
     private static void PutAway(Mark m)
     {

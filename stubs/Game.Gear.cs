@@ -26,14 +26,13 @@ public partial class ItemEquippable : Item
     public bool IsReloading;
     public int Clip;
     public bool AimButtonHeld;
-    public bool FireButton;
 
     public ItemEquippable() { }
     public ItemEquippable(IntPtr pointer) : base(pointer) { }
 
     public int GetCurrentClip() => Clip;
     public virtual void Aim(bool held) => AimButtonHeld = held;
-    public virtual void Fire(bool held) => FireButton = held;
+    public virtual void Fire(bool held) { } // a gun's shots are not stood in for
 }
 
 namespace Gear
@@ -42,21 +41,11 @@ namespace Gear
 
     public partial class Shotgun : BulletWeapon { }
 
-    // Fire held charges a hit, full after ChargeTime; let go, the charge ends.
+    // Fire held charges a hit; let go, the charge ends.
     public partial class MeleeWeaponFirstPerson : ItemEquippable
     {
-        public const float ChargeTime = 1f;
         public bool IsCharging;
-        public float ChargeFrom;
-
-        public float Charge => IsCharging ? Mathf.Clamp01((Time.time - ChargeFrom) / ChargeTime) : 0f;
-
-        public override void Fire(bool held)
-        {
-            if (held && !IsCharging) ChargeFrom = Time.time;
-            IsCharging = held;
-            base.Fire(held);
-        }
+        public override void Fire(bool held) => IsCharging = held;
     }
 
     public partial class EnemyScanner : ItemEquippable { }

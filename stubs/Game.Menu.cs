@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public enum eMenuPage { Main, Settings }
+public enum eMenuPage { Main }
 
 // The canvas the menu is laid on: what its raycast finds is the front-most enabled 2D collider under it at the point.
 public partial class UI_Canvas : MonoBehaviour
@@ -18,7 +18,7 @@ public partial class UI_Canvas : MonoBehaviour
             .Where(c => c.enabled && c.OverlapPoint(world))
             .OrderBy(c => c.bounds.center.z).FirstOrDefault(); // nearest the camera, which looks along +z
         if (found == null) return false;
-        hit = new RaycastHit2D { collider = found, point = world };
+        hit = new RaycastHit2D { collider = found };
         return true;
     }
 }

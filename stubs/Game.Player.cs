@@ -35,7 +35,6 @@ namespace Player
     {
         public SNetwork.SNet_Player Owner;
         public PlayerInventoryBase Inventory;
-        public FPSCamera FPSCamera;
         public string PlayerName;
         public int PlayerSlotIndex;
     }

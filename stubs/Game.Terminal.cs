@@ -71,6 +71,7 @@ namespace LevelGeneration
         public void EnterFPSView()
         {
             m_localInteractionSource = PlayerManager.GetLocalPlayerAgent();
+            FocusStateManager.ChangeState(eFocusState.ComputerTerminal);
             ChangeState(IsPasswordProtected ? TERM_State.EnterPassword : TERM_State.MainMenu);
         }
 
@@ -78,6 +79,7 @@ namespace LevelGeneration
         {
             m_localInteractionSource = null;
             m_currentLine = "";
+            FocusStateManager.ChangeState(eFocusState.FPS);
             ChangeState(TERM_State.Awake);
         }
 

@@ -6,13 +6,11 @@ using UnityEngine;
 namespace TMPro;
 
 public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Right = 516, MidlineLeft = 4097 }
-public enum TextOverflowModes { Overflow, Ellipsis, Truncate }
-public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
+public enum TextOverflowModes { Overflow }
+public enum FontStyles { Normal = 0 }
 
 public partial class TMP_Text : MonoBehaviour
 {
-    public TMP_Text() { }
-    public TMP_Text(System.IntPtr pointer) : base(pointer) { }
     public string text { get; set; } = "";
     public bool richText { get; set; } = true;
     public bool enableWordWrapping { get; set; } = true;
@@ -39,8 +37,4 @@ public partial class TMP_Text : MonoBehaviour
     }
 }
 
-public partial class TextMeshPro : TMP_Text
-{
-    public TextMeshPro() { }
-    public TextMeshPro(System.IntPtr pointer) : base(pointer) { }
-}
+public partial class TextMeshPro : TMP_Text { }

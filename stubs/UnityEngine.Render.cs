@@ -7,32 +7,25 @@ using System.Linq;
 namespace UnityEngine;
 
 public enum TextureFormat { RGBA32 = 4 }
-public enum FilterMode { Point, Bilinear, Trilinear }
-public enum TextureWrapMode { Repeat, Clamp }
-public enum SpriteMeshType { FullRect, Tight }
+public enum FilterMode { Bilinear = 1 }
+public enum TextureWrapMode { Clamp = 1 }
+public enum SpriteMeshType { FullRect }
 
 public partial struct Rect
 {
     public float x, y, width, height;
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     public float xMin => x;
-    public float yMin => y;
     public float xMax => x + width;
     public float yMax => y + height;
-    public Vector2 center => new(x + width / 2, y + height / 2);
-    public Vector2 size => new(width, height);
-    public bool Contains(Vector2 p) => p.x >= x && p.x < xMax && p.y >= y && p.y < yMax;
-    public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
 }
 
 public partial struct Bounds
 {
     public Vector3 center, extents;
     public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-    public Vector3 size => extents * 2;
     public Vector3 min => center - extents;
     public Vector3 max => center + extents;
-    public bool Contains(Vector3 p) => Math.Abs(p.x - center.x) <= extents.x && Math.Abs(p.y - center.y) <= extents.y && Math.Abs(p.z - center.z) <= extents.z;
     public Vector3 ClosestPoint(Vector3 p) => new(Mathf.Clamp(p.x, min.x, max.x), Mathf.Clamp(p.y, min.y, max.y), Mathf.Clamp(p.z, min.z, max.z));
 
     // The world box around a local box under a transform.
@@ -59,13 +52,11 @@ public partial class Texture : Object
 
 public partial class Texture2D : Texture
 {
-    byte[] _data;
-    public TextureFormat format { get; }
+    byte[] _data; // RGBA32, rows bottom up
     public Texture2D(int width, int height, TextureFormat format, bool mipChain)
     {
         this.width = width;
         this.height = height;
-        this.format = format;
         _data = new byte[width * height * 4];
     }
     public void LoadRawTextureData(byte[] data)
@@ -74,25 +65,19 @@ public partial class Texture2D : Texture
         _data = data.ToArray();
     }
     public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-    public Color GetPixel(int x, int y)
-    {
-        int i = (y * width + x) * 4;
-        return new(_data[i] / 255f, _data[i + 1] / 255f, _data[i + 2] / 255f, _data[i + 3] / 255f);
-    }
 }
 
 public partial class Sprite : Object
 {
-    public Texture2D texture { get; private set; }
     public Rect rect { get; private set; }
     public Vector2 pivot { get; private set; }
     public float pixelsPerUnit { get; private set; }
-    public Vector4 border { get; private set; }
+    public Texture2D texture { get; private set; }
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
     {
         if (texture == null || rect.x < 0 || rect.y < 0 || rect.xMax > texture.width || rect.yMax > texture.height)
             throw new ArgumentException("Could not create sprite: the rect is outside the texture");
-        return new() { texture = texture, rect = rect, pivot = new(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border };
+        return new() { texture = texture, rect = rect, pivot = new(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
     }
     // The sprite's box in its own units, around its pivot.
     internal Bounds Box => new(new Vector3((rect.width / 2 - pivot.x) / pixelsPerUnit, (rect.height / 2 - pivot.y) / pixelsPerUnit, 0), new(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
@@ -100,14 +85,13 @@ public partial class Sprite : Object
 
 public partial class Shader : Object
 {
-    static readonly string[] Known = { "Sprites/Default", "UI/Default" };
-    public static Shader Find(string name) => Known.Contains(name) ? new Shader { name = name } : null;
+    // Unity's built-in sprite shader is always there.
+    public static Shader Find(string name) => name == "Sprites/Default" ? new Shader { name = name } : null;
 }
 
 public partial class Material : Object
 {
-    public Shader shader { get; set; }
-    public Material(Shader shader) { this.shader = shader; name = shader.name; }
+    public Material(Shader shader) { name = shader.name; }
 }
 
 public partial class Renderer : Component
@@ -116,7 +100,6 @@ public partial class Renderer : Component
     public Material sharedMaterial { get; set; }
     public int sortingLayerID { get; set; }
     public int sortingOrder { get; set; }
-    public virtual Bounds bounds => new(transform.position, Vector3.zero);
 }
 
 public partial class MeshRenderer : Renderer { }
@@ -125,7 +108,7 @@ public partial class SpriteRenderer : Renderer
 {
     public Sprite sprite { get; set; }
     public Color color { get; set; } = Color.white;
-    public override Bounds bounds => sprite == null ? base.bounds : Bounds.Around(transform, sprite.Box.center, sprite.Box.size);
+    public Bounds bounds => sprite == null ? new(transform.position, Vector3.zero) : Bounds.Around(transform, sprite.Box.center, sprite.Box.extents * 2);
 }
 
 public partial class Collider : Component
@@ -154,14 +137,13 @@ public partial class Collider2D : Behaviour
 
 public partial class BoxCollider2D : Collider2D
 {
-    public Vector2 size { get; set; } = Vector2.one;
+    public Vector2 size { get; set; } = new(1, 1);
     public override Bounds bounds => Bounds.Around(transform, offset, size);
 }
 
 public partial struct RaycastHit2D
 {
     public Collider2D collider { get; set; }
-    public Vector2 point { get; set; }
 }
 
 public partial class Camera : Behaviour { }

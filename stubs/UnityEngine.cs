@@ -7,7 +7,7 @@ using Il2CppInterop.Runtime.InteropTypes;
 
 namespace UnityEngine;
 
-public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
+public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
 public partial class Object : Il2CppObjectBase
 {
@@ -47,16 +47,10 @@ public partial class Object : Il2CppObjectBase
         else o._destroyed = true;
     }
 
-    public static void DestroyImmediate(Object o) => Destroy(o);
-
-    public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
     // A deep copy: the object tree and each component's fields, references inside the tree pointed at the copies.
     public static T Instantiate<T>(T original, Transform parent) where T : Object
     {
         if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-        if (original is not GameObject && original is not Component)
-            return (T)(object)CopyFields(original, New(original.GetType()), null);
         var top = original as GameObject ?? ((Component)(object)original).gameObject;
         var map = new Dictionary<Object, Object>();
         var copy = top.CopyTree(map);
@@ -66,7 +60,7 @@ public partial class Object : Il2CppObjectBase
         return (T)map[original];
     }
 
-    // A component or asset made the way IL2CPP wrappers are: its parameterless constructor, else the pointer one.
+    // A component made the way IL2CPP wrappers are: its parameterless constructor, else the pointer one.
     internal static Object New(Type t)
     {
         var plain = t.GetConstructor(Type.EmptyTypes);
@@ -74,18 +68,15 @@ public partial class Object : Il2CppObjectBase
         return (Object)Activator.CreateInstance(t, new Il2CppObjectBase().Pointer);
     }
 
-    static Object CopyFields(Object from, Object to, Dictionary<Object, Object> map)
+    static void CopyFields(Object from, Object to, Dictionary<Object, Object> map)
     {
         for (var t = from.GetType(); t != typeof(Component) && t != typeof(Object) && t != typeof(Transform); t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 var v = f.GetValue(from);
-                if (map != null && v is Object o && map.TryGetValue(o, out var mine)) v = mine;
+                if (v is Object o && map.TryGetValue(o, out var mine)) v = mine;
                 f.SetValue(to, v);
             }
-        to.name = from.name;
-        to.hideFlags = from.hideFlags;
-        return to;
     }
 }
 
@@ -94,7 +85,6 @@ public partial class GameObject : Object
     internal readonly List<Component> _components = new();
     bool _active = true;
 
-    public GameObject() : this("New Game Object") { }
     public GameObject(string name) { this.name = name; Attach(new Transform()); }
     public GameObject(string name, params Type[] components)
     {
@@ -104,7 +94,6 @@ public partial class GameObject : Object
     }
 
     public Transform transform => (Transform)_components[0];
-    public GameObject gameObject => this;
     public int layer { get; set; }
     public bool activeSelf => _active;
     public bool activeInHierarchy => _active && (transform._parent == null || transform._parent.gameObject.activeInHierarchy);
@@ -134,7 +123,6 @@ public partial class GameObject : Object
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
     public T GetComponent<T>() where T : class => _components.OfType<T>().FirstOrDefault();
-    public Component GetComponent(Type t) => _components.FirstOrDefault(t.IsInstanceOfType);
     public T[] GetComponents<T>() where T : class => _components.OfType<T>().ToArray();
     public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -197,12 +185,11 @@ public partial class Behaviour : Component
     public Behaviour() { }
     public Behaviour(IntPtr pointer) : base(pointer) { }
     public bool enabled { get; set; } = true;
-    public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy;
 }
 
 public partial class MonoBehaviour : Behaviour
 {
-    // Every behaviour on a live object, in the order added: the host calls their Update and LateUpdate.
+    // Every behaviour on a live object, in the order added, for the host to walk (the menu's pages).
     public static readonly List<MonoBehaviour> Live = new();
     public MonoBehaviour() { }
     public MonoBehaviour(IntPtr pointer) : base(pointer) { }
@@ -219,12 +206,10 @@ public partial class Transform : Component
     public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
     public Quaternion localRotation { get => _localRotation; set => _localRotation = value.normalized; }
     public Vector3 localScale { get => _localScale; set => _localScale = value; }
-    public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
 
     public Transform parent { get => _parent; set => SetParent(value, true); }
     public int childCount => _children.Count;
     public Transform GetChild(int i) => _children[i];
-    public Transform root => _parent == null ? this : _parent.root;
 
     public Vector3 position
     {
@@ -238,11 +223,8 @@ public partial class Transform : Component
         set => _localRotation = (_parent == null ? value : Quaternion.Inverse(_parent.rotation) * value).normalized;
     }
 
-    public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
     public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-    public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-    public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
+    public Vector3 forward => rotation * Vector3.forward;
 
     public void SetParent(Transform p) => SetParent(p, true);
 
@@ -269,17 +251,6 @@ public partial class Transform : Component
         return false;
     }
 
-    public Transform Find(string path)
-    {
-        var t = this;
-        foreach (var part in path.Split('/'))
-            if ((t = t._children.FirstOrDefault(c => c.name == part)) == null) return null;
-        return t;
-    }
-
-    public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-    public void SetAsLastSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Add(this); } }
-
     // Local to world: scale, rotate, move, then the same for each parent up.
     public Vector3 TransformPoint(Vector3 p)
     {
@@ -294,11 +265,5 @@ public partial class Transform : Component
         return new(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
     }
 
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-    public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
     public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-
-    public void Rotate(Vector3 euler) => _localRotation = (_localRotation * Quaternion.Euler(euler)).normalized;
-    public void LookAt(Vector3 target) => forward = target - position;
 }

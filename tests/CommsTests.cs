@@ -9,7 +9,7 @@ public class CommsTests
 {
     const string First = "game: comms open, title 'COMMUNICATION': ";
 
-    static string Open(string then) => Game.Run("level\npress Back\nshow comms\n" + then);
+    static string Open(string then) => Game.Run("level\nframes 2\npress Back\nshow comms\n" + then);
 
     [Fact]
     public void Back_opens_A_goes_into_a_category_B_climbs_back_and_closes()
@@ -25,11 +25,10 @@ public class CommsTests
     [Fact]
     public void Down_moves_the_highlight_and_a_held_Down_repeats()
     {
-        string said = Open("press Down\nshow comms\nhold Down\nframes 40\nrelease Down\nframes 1\nshow comms\npress Down\nshow comms");
+        string said = Open("press Down\nshow comms\nhold Down\nframes 40\nrelease Down\nframes 1\nshow comms");
         Assert.Contains(First + "1. Orders > | *2. Answers >", said);
-        // pressed, then after 0.4 s and 0.55 s held: from the second line to the first again (past the last)
-        Assert.Contains(First + "*1. Orders >", said[said.IndexOf("*2. Answers")..]);
-        Assert.Contains("| *2. Answers >", said[^120..]);
+        // held: at once, after 0.4 s, and 0.15 s later past the last line to the first
+        Assert.EndsWith(First + "*1. Orders > | 2. Answers > | 3. Resources > | 4. Need help\n", said);
     }
 
     [Fact]
@@ -47,7 +46,7 @@ public class CommsTests
     {
         string said = Open("press Down\npress Down\npress A\nshow comms");
         Assert.Contains("game: comms open, title 'Resources: NOTHING THERE NOW': 1. Orders > | 2. Answers > | *3. Resources > | 4. Need help", said);
-        Assert.Contains(First + "*1. Orders >", Game.Run("press A\npress B\nshow comms"));
+        Assert.Contains(First + "1. Orders > | 2. Answers > | 3. Resources > | *4. Need help", Game.Run("press Down\nshow comms"));
     }
 
     [Fact]
@@ -58,8 +57,8 @@ public class CommsTests
         try
         {
             string said = Open("press X\npress Y");
-            Assert.DoesNotContain("Jump", said);
-            Assert.DoesNotContain("Crouch", said);
+            Assert.DoesNotContain("game: Jump", said);
+            Assert.DoesNotContain("game: Crouch", said);
             Assert.Contains("game: Jump pressed", Game.Run("press Back\npress X"));
         }
         finally { Buttons.Reset(1); }

@@ -34,9 +34,8 @@ public class HudTests
     {
         Level();
         Player.PlayerBackpackManager.TryGetBackpack(Agent.Owner, out var pack);
-        var reserve = pack.AmmoStorage.GetInventorySlotAmmo(Agent.Inventory.WieldedSlot);
+        var reserve = pack.AmmoStorage.Slots[Agent.Inventory.WieldedSlot] = new Player.InventorySlotAmmo { BulletsInPack = 20 };
         Agent.Inventory.WieldedItem.Clip = 0;
-        reserve.BulletsInPack = 20;
         Assert.Contains("X Reload (lit)", Game.Run("frames 10\nshow hud"));
         reserve.BulletsInPack = 0;
         Assert.Contains("below: RT Fire | LT Aim | X Reload\n", Game.Run("frames 10\nshow hud"));

@@ -21,6 +21,8 @@ public class MenuTests
         Assert.Equal("ONLINE", On("press Right"));
         Assert.Equal("SETTINGS", On("press Left"));
         Assert.Equal("LOADOUT", On("press Left"));
+        Assert.Equal("PLAY", On("press Up"));
+        Assert.Equal("BACK", On("press Up")); // on the menu bar
     }
 
     [Fact]

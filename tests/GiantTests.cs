@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Tests;
+
+// Job 10: a controller player's melee on a giant, from any side, passed on to a part that can break.
+public class GiantTests
+{
+    // A setting written into the plug-in's file as a player would, read again within a second; gives the value it had
+    internal static string Set(string key, string value)
+    {
+        string[] lines = File.ReadAllLines(Game.Config);
+        int i = Array.FindIndex(lines, l => l.StartsWith(key + " = "));
+        string was = lines[i][(key.Length + 3)..];
+        lines[i] = $"{key} = {value}";
+        File.WriteAllLines(Game.Config, lines);
+        Game.Run("frames 70");
+        return was;
+    }
+
+    // A fresh level, the giant 2 m ahead, the pad just used
+    static void Start() => Game.Run("release LT\nrelease RT\nstick right 0 0\nlevel\nenemy 2 0\nstick left 0.02 0\nframes 1\nstick left 0 0\nframes 1");
+
+    [Fact]
+    public void A_hit_from_the_front_counts_as_from_behind()
+    {
+        Start();
+        Assert.Contains("game: melee on the giant's Head from the front: Head took 24, broke", Game.Run("melee head"));
+    }
+
+    [Fact]
+    public void A_hit_on_the_chest_passes_to_the_nearest_part_that_can_break()
+    {
+        Start();
+        string said = Game.Run("melee chest");
+        Assert.Contains("giant melee: a hit on Giant's Chest (it can't break) passed on to its LeftArm, 0.45 m away (finds a part)", said);
+        Assert.Contains("from the front: LeftArm took 24, broke", said);
+    }
+
+    [Fact]
+    public void A_near_miss_passes_only_within_its_reach()
+    {
+        string finds = Set("Giants melee finds a part", "false"), near = Set("Giants melee near miss", "true");
+        try
+        {
+            Start();
+            Assert.Contains("LeftArm took 24, broke", Game.Run("melee chest"));
+            Assert.Contains("RightArm took 24, broke", Game.Run("melee chest"));
+            // The head and the legs lie more than 50 cm from the chest's middle.
+            Assert.Contains("from the front: Chest took 24\n", Game.Run("melee chest"));
+        }
+        finally
+        {
+            Set("Giants melee finds a part", finds);
+            Set("Giants melee near miss", near);
+        }
+    }
+
+    [Fact]
+    public void A_hit_by_a_player_whose_controller_was_not_just_used_is_as_the_game_has_it()
+    {
+        Start();
+        Assert.Contains("from the front: Chest took 12\n", Game.Run("frames 100\nmelee chest"));
+    }
+}
