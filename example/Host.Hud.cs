@@ -1,6 +1,5 @@
 // The local player's HUD as the game lays it out (inventory lines, the flashlight's icon, the objectives) and its
 // communication menu; `show hud` and `show comms` read them back as a player sees them.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Player;
@@ -142,7 +141,10 @@ public partial class Host
         {
             var t = m.GetComponentInChildren<TextMeshPro>();
             var icon = m.GetComponentInChildren<SpriteRenderer>();
-            return (t != null && t.text.Length > 0 ? t.text : IconOf(icon)) + (icon != null && icon.color == Orange ? " (lit)" : "");
+            var pad = IconOf(icon);
+            // a D-pad mark is its icon before any words; the other buttons' marks say their names
+            var words = t != null && t.text.Length > 0 ? (pad.StartsWith("(D") ? pad + " " : "") + t.text : pad;
+            return words + (icon != null && icon.color == Orange ? " (lit)" : "");
         }).ToList();
         return all.Count > 0 ? string.Join(" | ", all) : "nothing";
     }
@@ -153,7 +155,7 @@ public partial class Host
         var s = r != null ? r.sprite : null;
         if (s == null) return "(icon)";
         var cell = ((int)s.rect.x, s.texture.height - (int)s.rect.y - (int)s.rect.height);
-        return Enum.GetValues<PadAssist.Drawing.Icon>().Where(i => PadAssist.Drawing.Cell(i) == cell).Select(i => "(" + i + ")").FirstOrDefault() ?? "(icon)";
+        return System.Enum.GetValues<PadAssist.Drawing.Icon>().Where(i => PadAssist.Drawing.Cell(i) == cell).Select(i => "(" + i + ")").FirstOrDefault() ?? "(icon)";
     }
 
     static void ShowComms(PUI_CommunicationMenu menu)

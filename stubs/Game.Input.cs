@@ -60,7 +60,7 @@ public partial class InputMapper : Il2CppObjectBase
             (InputAction.Ping, "Middle Mouse"), (InputAction.Map, "Tab"), (InputAction.Comms_Open, "Q"), (InputAction.Weapon_Class, "5"),
             (InputAction.UI_Accept, "Enter"),
         }) keys.Keys[a] = k;
-        m_lastUsedInputMap = keys;
+        m_lastUsedInputMap = pad;
     }
 
     // The gamepad's map is the last used once the pad changes; the host sets the keyboard's.

@@ -23,9 +23,9 @@ public class HudTests
         Assert.Contains("ResourcePack D-Pad Down at", said);
         Assert.Contains("Consumable D-Pad Down at", said);
         Assert.Contains("flashlight D-Pad Left", said);
-        Assert.Contains("game: hud flashlight: (icon)", said);
-        Assert.Contains("game: hud under the objectives: Map | Back Talk | R3 Ping | L3 Sprint | A Jump | B Crouch", said);
-        Assert.Contains("(in hand): (icon) ", said);
+        Assert.Contains("game: hud flashlight: (DLeft)", said);
+        Assert.Contains("game: hud under the objectives: (DRight) Map | Back Talk | R3 Ping | L3 Sprint | A Jump | B Crouch", said);
+        Assert.Contains("(in hand): (DUp) ", said);
         Assert.Contains("; below: RT Fire | LT Aim | X Reload\n", said);
     }
 
