@@ -122,9 +122,9 @@ internal static partial class AimAssist
         }
 
         Vector3 forward = Forward(cam, frame);
-        Vector3 now3 = Minus(spot, pos);
-        s.Angle = Angle(forward, now3);
-        s.Distance = Length(now3);
+        Vector3 off = Minus(spot, pos);
+        s.Angle = Angle(forward, off);
+        s.Distance = Length(off);
         if (s.Angle <= Width(s.Distance))
         {
             // Slowdown: the stick's own turn taken back in part while the crosshair is on the target.
@@ -137,7 +137,7 @@ internal static partial class AimAssist
     private static bool Holds(State s, Vector3 pos, float range, float reach, Quaternion frame, float stickYaw, float stickPitch, float now)
     {
         EnemyAgent e = s.Enemy;
-        if (e == null || !e.Alive || (s.Limb != null && s.Limb.IsDestroyed) || s.Bone == null) return false;
+        if (!e.Alive || (s.Limb != null && s.Limb.IsDestroyed) || s.Bone == null) return false;
         Vector3 to = Minus(Body(e), pos);
         float far = Length(to);
         if (far > range || Angle(Forward(s.Cam, frame), to) - Width(far) > reach) return false;

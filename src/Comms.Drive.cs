@@ -9,7 +9,7 @@ public static partial class Comms
     /// <summary>Whether the menu asked for has been seen standing, so First and Title run once.</summary>
     private static readonly bool[] Stood = new bool[5];
 
-    /// <summary>How long the game may take to put up a menu asked for, before the ask is given up.</summary>
+    /// <summary>The time by which the game has to have put up a menu asked for; past it the ask is given up.</summary>
     private static readonly float[] StandBy = new float[5];
 
     /// <summary>The player's menu on the pad: the Comms button opens and closes it, the D-pad moves,
@@ -47,7 +47,7 @@ public static partial class Comms
         st.Up = up;
         st.Down = down;
         float now = Time.unscaledTime;
-        // Player 1's game hears the Comms action let go before it can open again.
+        // A menu the game has closed isn't opened again in the same frame: player 1's game has to hear Comms let go first.
         if (Ended(n, st, pad, menu))
             return;
         if (!Open[n])

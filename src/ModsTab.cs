@@ -15,8 +15,8 @@ static class ModsTab
     private const eSettingsSubMenuId TabId = (eSettingsSubMenuId)98000;
     // the text id passed to CreateSubmenu, as ControllersPage passes it; Named writes Name over it
     private const uint GameText = 68;
-    // 0xRRGGBB, the mods' colour
-    private const uint Colour = 0x7FD4FF;
+    // #7FD4FF, on the mods tab and CONTROLLERS alike, unlike any of the game's own tabs
+    private static readonly Color Colour = new(0x7F / 255f, 0xD4 / 255f, 0xFF / 255f, 1f);
 
     private static CM_Item _tab;
     private static CM_ScrollWindow _window;
@@ -24,9 +24,7 @@ static class ModsTab
 
     internal static void Tint(CM_Item tab)
     {
-        if (tab == null) return;
-        var c = new Color(((Colour >> 16) & 0xFF) / 255f, ((Colour >> 8) & 0xFF) / 255f, (Colour & 0xFF) / 255f, 1f);
-        foreach (TextMeshPro text in tab.GetComponentsInChildren<TextMeshPro>(true)) text.color = c;
+        foreach (TextMeshPro text in tab.GetComponentsInChildren<TextMeshPro>(true)) text.color = Colour;
     }
 
     private static void Make(CM_PageSettings page)

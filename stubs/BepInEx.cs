@@ -132,11 +132,7 @@ namespace BepInEx.Configuration
         public override string ToDescriptionString() => $"# Acceptable value range: From {MinValue} to {MaxValue}";
     }
 
-    public partial class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting) { ChangedSetting = changedSetting; }
-        public ConfigEntryBase ChangedSetting { get; }
-    }
+    public partial class SettingChangedEventArgs : EventArgs { }
 
     public abstract partial class ConfigEntryBase
     {
@@ -191,7 +187,7 @@ namespace BepInEx.Configuration
                 value = (T)Clamp(value);
                 if (Equals(_value, value)) return;
                 _value = value;
-                ConfigFile.OnSettingChanged(this);
+                ConfigFile.OnSettingChanged();
             }
         }
 
@@ -290,10 +286,10 @@ namespace BepInEx.Configuration
             File.WriteAllText(ConfigFilePath, text.ToString());
         }
 
-        internal void OnSettingChanged(ConfigEntryBase entry)
+        internal void OnSettingChanged()
         {
             if (SaveOnConfigSet) Save();
-            SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
+            SettingChanged?.Invoke(this, new SettingChangedEventArgs());
         }
     }
 }

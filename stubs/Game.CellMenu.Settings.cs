@@ -1,5 +1,6 @@
 // Stands in for the game's settings page (CellMenu.CM_PageSettings): at setup it makes its tabs, each a sub-menu with a
 // window of rows (one per field) and a tab button that shows that window; the switches' values it reads and flips.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using TMPro;
@@ -72,12 +73,12 @@ public partial class CM_PageSettings : CM_PageBase
                 rowGo.AddComponent<BoxCollider2D>().size = new Vector2(800f, 40f);
                 row.m_onBtnPress.AddListener(() => row.m_value.text = ToggleValue(id) ? "ON" : "OFF");
             }
-            Texts.Readers.Add(() => { if (row == null) return false; row.m_title.text = CellSettingGlobals.GetLocalizedSettingTitle(id); return true; });
+            OnRead(row, () => row.m_title.text = CellSettingGlobals.GetLocalizedSettingTitle(id));
             y -= 50f;
         }
         m_allSettingsWindows.Add(win);
         m_subMenuWindows[subMenuId] = win;
-        Texts.Readers.Add(() => { if (win == null) return false; win.SetText(Texts.Get(textId)); return true; });
+        OnRead(win, () => win.SetText(Texts.Get(textId)));
         go.SetActive(show);
         if (!hasTab) return;
 
@@ -87,7 +88,7 @@ public partial class CM_PageSettings : CM_PageBase
         tabGo.AddComponent<BoxCollider2D>().size = new Vector2(250f, 50f);
         tab.m_onBtnPress.AddListener(() => ShowSettingsWindow(win));
         m_tabButtons.Add(tab);
-        Texts.Readers.Add(() => { if (tab == null) return false; tab.SetText(Texts.Get(textId)); return true; });
+        OnRead(tab, () => tab.SetText(Texts.Get(textId)));
     }
 
     public void ShowSettingsWindow(CM_ScrollWindow window)
@@ -100,6 +101,10 @@ public partial class CM_PageSettings : CM_PageBase
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool ToggleValue(eCellSettingID setting) => CellSettingGlobals.Switches[setting] = !GetToggleValue(setting);
+
+    // named again when the texts are read again, while it lives
+    static void OnRead(UnityEngine.Object named, Action name) =>
+        Texts.Readers.Add(() => { if (named == null) return false; name(); return true; });
 
     static GameObject Child(GameObject parent, string name, float x, float y)
     {

@@ -15,7 +15,7 @@ public enum eCellSettingID { }
 
 public enum eSettingsSubMenuId { Gameplay, Video, Audio, KeyboardSettings, GamePadSettings, Accessibility }
 
-public enum eSettingInputType { Toggle = 3, SmallHeader = 13, Header = 14 }
+public enum eSettingInputType { Toggle = 3, SmallHeader = 13 }
 
 public partial interface iSettingsFieldData
 {

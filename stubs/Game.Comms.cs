@@ -24,9 +24,8 @@ namespace Player
     {
         public bool Enabled = true;
         public CommunicationController m_controller;
-        public int m_sounds;
-        public void PlayHighlightSound() => m_sounds++;
-        public void PlayConfirmSound() => m_sounds++;
+        public void PlayHighlightSound() { }
+        public void PlayConfirmSound() { }
     }
 }
 

@@ -1,7 +1,7 @@
 // Stands in for the game's enemies: the enemy agent and its data, its damage base and limbs (types, destruction,
 // melee damage), the character destruction setup, the physics layers, and finding colliders near a point.
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
@@ -71,7 +71,7 @@ public enum eLimbDamageType { Normal, Weakspot, Armor }
 
 public enum eLimbDestructionType { None, Normal, Custom }
 
-public enum DamageNoiseLevel { Normal, Low }
+public enum DamageNoiseLevel { Normal }
 
 public partial class Dam_EnemyDamageBase : Il2CppObjectBase
 {
@@ -119,13 +119,7 @@ namespace UnityEngine
     public static partial class Physics
     {
         // Every active, enabled collider on a layer in the mask whose box comes within radius of the point.
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
-        {
-            var found = new List<Collider>();
-            foreach (var c in Collider.All)
-                if (c != null && c.gameObject != null && c.enabled && c.gameObject.activeInHierarchy && (layerMask & (1 << c.gameObject.layer)) != 0
-                    && Vector3.Distance(c.ClosestPoint(position), position) <= radius) found.Add(c);
-            return found.ToArray();
-        }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
+            Collider.On(layerMask).Where(c => Vector3.Distance(c.ClosestPoint(position), position) <= radius).ToArray();
     }
 }

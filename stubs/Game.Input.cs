@@ -99,7 +99,7 @@ public partial class InputMapper : Il2CppObjectBase
     }
 
     // The game's name of a pad control.
-    public static string NameOf(InputControlType c) => c switch
+    static string NameOf(InputControlType c) => c switch
     {
         InputControlType.Action1 => "A", InputControlType.Action2 => "B", InputControlType.Action3 => "X", InputControlType.Action4 => "Y",
         InputControlType.LeftBumper => "LB", InputControlType.RightBumper => "RB", InputControlType.LeftTrigger => "LT",

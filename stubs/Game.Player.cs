@@ -117,7 +117,7 @@ namespace VelbeTec
     public partial class VelbeTecNamespace { }
 }
 
-public enum eGameStateName { NoLobby, Lobby, Generating, InLevel, ExpeditionFail, ExpeditionSuccess }
+public enum eGameStateName { NoLobby, Lobby, InLevel }
 
 public static partial class GameStateManager
 {

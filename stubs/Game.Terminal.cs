@@ -99,16 +99,19 @@ namespace LevelGeneration
     {
         public LG_ComputerTerminal m_terminal;
         public virtual void OnReturn() { }
+
+        // The typed line, taken off the input line
+        protected string TakeLine()
+        {
+            var line = m_terminal.m_currentLine ?? "";
+            m_terminal.m_currentLine = "";
+            return line;
+        }
     }
 
     public partial class LG_TERM_PlayerInteracting : LG_TERM_State
     {
-        public override void OnReturn()
-        {
-            var line = m_terminal.m_currentLine ?? "";
-            m_terminal.m_currentLine = "";
-            m_terminal.m_command.EvaluateInput(line);
-        }
+        public override void OnReturn() => m_terminal.m_command.EvaluateInput(TakeLine());
     }
 
     public partial class LG_TERM_EnterPassword : LG_TERM_State
@@ -117,8 +120,7 @@ namespace LevelGeneration
 
         public override void OnReturn()
         {
-            var line = m_terminal.m_currentLine ?? "";
-            m_terminal.m_currentLine = "";
+            var line = TakeLine();
             LG_ComputerTerminalManager.WantToSendTerminalCommand(m_terminal.SyncID, TERM_Command.EnterPassword,
                 new string('*', line.Length), line, "");
         }
@@ -215,9 +217,7 @@ namespace LevelGeneration
                 case TERM_Command.Cls: m_screenBuffer.Clear(); break;
                 case TERM_Command.Exit: t.ExitFPSView(); break;
                 case TERM_Command.TerminalUplinkConnect:
-                    var up = t.UplinkPuzzle;
-                    if (up != null && up.TerminalUplinkIP == p1) up.Connected = true;
-                    AddOutput(up != null && up.Connected && up.TerminalUplinkIP == p1 ? $"uplink to {p1} established" : $"no uplink at {p1}");
+                    AddOutput(t.UplinkPuzzle != null && t.UplinkPuzzle.TerminalUplinkIP == p1 ? $"uplink to {p1} established" : $"no uplink at {p1}");
                     break;
                 case TERM_Command.EnterPassword:
                     if (!t.IsPasswordProtected) break;
@@ -230,7 +230,7 @@ namespace LevelGeneration
             }
         }
 
-        static string Describe(iTerminalItem i) => $"{i.TerminalItemKey}  {i.FloorItemType.ToString().ToUpperInvariant()}  {i.FloorItemLocation}  {i.FloorItemStatus}";
+        static string Describe(iTerminalItem i) => $"{i.TerminalItemKey}  {i.FloorItemType.ToString().ToUpperInvariant()}  {i.FloorItemLocation}";
     }
 
     public static partial class LG_ComputerTerminalManager
@@ -253,7 +253,6 @@ namespace LevelGeneration
         string TerminalItemKey { get; }
         eFloorInventoryObjectType FloorItemType { get; }
         string FloorItemLocation { get; }
-        string FloorItemStatus { get; }
     }
 
     public partial class LG_GenericTerminalItem : Il2CppObjectBase, iTerminalItem
@@ -261,7 +260,6 @@ namespace LevelGeneration
         public string TerminalItemKey { get; set; }
         public eFloorInventoryObjectType FloorItemType { get; set; }
         public string FloorItemLocation { get; set; }
-        public string FloorItemStatus { get; set; } = "READY";
     }
 
     public static partial class LG_LevelInteractionManager
@@ -279,7 +277,6 @@ namespace LevelGeneration
     public partial class TerminalUplinkPuzzle : Il2CppObjectBase
     {
         public string TerminalUplinkIP;
-        public bool Connected;
         public TerminalUplinkPuzzleRound CurrentRound;
     }
 

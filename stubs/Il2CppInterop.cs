@@ -30,7 +30,7 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         readonly T[] _items;
         public Il2CppReferenceArray(T[] items) { _items = items; }
         public int Length => _items.Length;
-        public T this[int i] { get => _items[i]; set => _items[i] = value; }
+        public T this[int i] => _items[i];
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)_items).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
         public static implicit operator Il2CppReferenceArray<T>(T[] items) => items == null ? null : new Il2CppReferenceArray<T>(items);

@@ -15,13 +15,9 @@ public enum InputControlType
 
 public partial class InputControl
 {
-    public InputControlType Target;
     // Where the physical control is now; the tick makes it Value.
     public float Raw;
     public float Value, LastValue;
-    public ulong UpdateTick;
-
-    public InputControl(InputControlType target) { Target = target; }
 
     public bool IsPressed => Math.Abs(Value) > 0f;
     public bool LastState => Math.Abs(LastValue) > 0f;
@@ -29,13 +25,11 @@ public partial class InputControl
     public bool WasReleased => !IsPressed && LastState;
     public bool HasChanged => Value != LastValue;
 
-    internal bool Commit(ulong tick)
+    internal bool Commit()
     {
         LastValue = Value;
         Value = Raw;
-        if (!HasChanged) return false;
-        UpdateTick = tick;
-        return true;
+        return HasChanged;
     }
 }
 
@@ -43,9 +37,7 @@ public partial class TwoAxisInputControl
 {
     private readonly InputControl _x, _y;
     public TwoAxisInputControl(InputControl x, InputControl y) { _x = x; _y = y; }
-    public float X => _x.Value;
-    public float Y => _y.Value;
-    public Vector2 Vector => new Vector2(X, Y);
+    public Vector2 Vector => new Vector2(_x.Value, _y.Value);
 }
 
 public partial class InputDevice : Il2CppObjectBase
@@ -60,22 +52,19 @@ public partial class InputDevice : Il2CppObjectBase
     public InputDevice(string name, params InputControlType[] controls)
     {
         Name = name;
-        foreach (var c in controls) _controls[c] = new InputControl(c);
+        foreach (var c in controls) _controls[c] = new InputControl();
     }
 
     public InputControl GetControl(InputControlType c) => _controls.TryGetValue(c, out var ctl) ? ctl : null;
 
-    private InputControl Of(InputControlType c) => GetControl(c) ?? new InputControl(c);
+    private InputControl Of(InputControlType c) => GetControl(c) ?? new InputControl();
     public InputControl Action1 => Of(InputControlType.Action1);
     public InputControl Action2 => Of(InputControlType.Action2);
     public InputControl Action3 => Of(InputControlType.Action3);
     public InputControl Action4 => Of(InputControlType.Action4);
     public InputControl LeftBumper => Of(InputControlType.LeftBumper);
     public InputControl RightBumper => Of(InputControlType.RightBumper);
-    public InputControl LeftTrigger => Of(InputControlType.LeftTrigger);
-    public InputControl RightTrigger => Of(InputControlType.RightTrigger);
     public InputControl LeftStickButton => Of(InputControlType.LeftStickButton);
-    public InputControl RightStickButton => Of(InputControlType.RightStickButton);
     public InputControl DPadUp => Of(InputControlType.DPadUp);
     public InputControl DPadDown => Of(InputControlType.DPadDown);
     public InputControl DPadLeft => Of(InputControlType.DPadLeft);
@@ -85,13 +74,12 @@ public partial class InputDevice : Il2CppObjectBase
     public InputControl RightStickX => Of(InputControlType.RightStickX);
     public InputControl RightStickY => Of(InputControlType.RightStickY);
     public TwoAxisInputControl LeftStick => new TwoAxisInputControl(LeftStickX, LeftStickY);
-    public TwoAxisInputControl RightStick => new TwoAxisInputControl(RightStickX, RightStickY);
 
     // One tick: each control takes where it is now; a change marks the device changed.
     internal void Commit(ulong tick)
     {
         foreach (var ctl in _controls.Values)
-            if (ctl.Commit(tick)) LastChangeTick = tick;
+            if (ctl.Commit()) LastChangeTick = tick;
     }
 }
 
@@ -110,13 +98,6 @@ public static partial class InputManager
         d.IsAttached = true;
         Devices.Add(d);
         _active ??= d;
-    }
-
-    public static void DetachDevice(InputDevice d)
-    {
-        d.IsAttached = false;
-        Devices.Remove(d);
-        if (_active == d) _active = null;
     }
 
     // The tick the host runs once a frame, before the game reads.

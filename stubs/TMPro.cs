@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace TMPro;
 
-public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Right = 516, MidlineLeft = 4097 }
+public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, MidlineLeft = 4097 }
 public enum TextOverflowModes { Overflow }
 public enum FontStyles { Normal = 0 }
 

@@ -5,7 +5,7 @@ public delegate void UnityAction();
 
 public partial class UnityEvent : Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase
 {
-    event UnityAction Calls;
-    public void AddListener(UnityAction call) => Calls += call;
-    public void Invoke() => Calls?.Invoke();
+    UnityAction _calls;
+    public void AddListener(UnityAction call) => _calls += call;
+    public void Invoke() => _calls?.Invoke();
 }

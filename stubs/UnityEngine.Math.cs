@@ -14,10 +14,7 @@ public partial struct Vector2
     public static Vector2 right => new(1, 0);
     public float magnitude => MathF.Sqrt(x * x + y * y);
     public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-    public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-    public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
     public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
     public override string ToString() => $"({x:F2}, {y:F2})";
@@ -53,7 +50,6 @@ public partial struct Vector3
 
 public partial struct Vector4
 {
-    public float x, y, z, w;
     public static Vector4 zero => new();
 }
 

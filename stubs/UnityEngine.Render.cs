@@ -1,5 +1,5 @@
-// Stands in for UnityEngine's pictures, renderers, colliders, cameras and physics: Texture2D keeps its pixels in memory,
-// colliders are boxes the line casts and raycasts test.
+// Stands in for UnityEngine's pictures, renderers, colliders, cameras and physics: Texture2D checks the pixels it is
+// given, colliders are boxes the line casts and raycasts test.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,17 +52,15 @@ public partial class Texture : Object
 
 public partial class Texture2D : Texture
 {
-    byte[] _data; // RGBA32, rows bottom up
     public Texture2D(int width, int height, TextureFormat format, bool mipChain)
     {
         this.width = width;
         this.height = height;
-        _data = new byte[width * height * 4];
     }
+    // RGBA32: four bytes a pixel
     public void LoadRawTextureData(byte[] data)
     {
-        if (data.Length < _data.Length) throw new ArgumentException("LoadRawTextureData: not enough data provided (will result in overread).");
-        _data = data.ToArray();
+        if (data.Length < width * height * 4) throw new ArgumentException("LoadRawTextureData: not enough data provided (will result in overread).");
     }
     public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 }
@@ -113,8 +111,11 @@ public partial class SpriteRenderer : Renderer
 
 public partial class Collider : Component
 {
-    internal static readonly List<Collider> All = new(); // every collider made, for the casts
+    static readonly List<Collider> All = new(); // every collider made, for the casts
     public Collider() { All.Add(this); }
+    // The live, active, enabled ones on a layer in the mask.
+    internal static IEnumerable<Collider> On(int layerMask) =>
+        All.Where(c => c != null && c.gameObject != null && c.enabled && c.gameObject.activeInHierarchy && (layerMask & (1 << c.gameObject.layer)) != 0);
     public bool enabled { get; set; } = true;
     public virtual Bounds bounds => new(transform.position, Vector3.zero);
     // Colliders here are boxes: the nearest point on the world box, the point itself when inside.
@@ -123,9 +124,8 @@ public partial class Collider : Component
 
 public partial class BoxCollider : Collider
 {
-    public Vector3 center { get; set; }
     public Vector3 size { get; set; } = Vector3.one;
-    public override Bounds bounds => Bounds.Around(transform, center, size);
+    public override Bounds bounds => Bounds.Around(transform, Vector3.zero, size);
 }
 
 public partial class Collider2D : Behaviour
@@ -153,9 +153,8 @@ public static partial class Physics
     // True when the segment passes through an active, enabled collider on a layer in the mask (slab test on its world box).
     public static bool Linecast(Vector3 start, Vector3 end, int layerMask)
     {
-        foreach (var c in Collider.All)
+        foreach (var c in Collider.On(layerMask))
         {
-            if (c == null || c.gameObject == null || !c.enabled || !c.gameObject.activeInHierarchy || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
             var b = c.bounds;
             float t0 = 0, t1 = 1;
             for (int i = 0; i < 3 && t0 <= t1; i++)

@@ -7,7 +7,7 @@ using Il2CppInterop.Runtime.InteropTypes;
 
 namespace UnityEngine;
 
-public enum HideFlags { None = 0, HideAndDontSave = 61 }
+public enum HideFlags { HideAndDontSave = 61 }
 
 public partial class Object : Il2CppObjectBase
 {
@@ -22,7 +22,6 @@ public partial class Object : Il2CppObjectBase
     static bool Dead(Object o) => ReferenceEquals(o, null) || o._destroyed;
     public static bool operator ==(Object a, Object b) => Dead(a) ? Dead(b) : !Dead(b) && ReferenceEquals(a, b);
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public static implicit operator bool(Object o) => !Dead(o);
     public override bool Equals(object o) => o is Object u ? this == u : o == null && Dead(this);
     public override int GetHashCode() => Pointer.GetHashCode();
     public override string ToString() => $"{name} ({GetType().Name})";
@@ -175,7 +174,6 @@ public partial class Component : Object
     internal virtual bool WantsRect => false;
     public Transform transform => gameObject?.transform;
     public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
-    public T[] GetComponents<T>() where T : class => gameObject.GetComponents<T>();
     public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => gameObject.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class => gameObject.GetComponentsInChildren<T>(includeInactive);
 }
@@ -207,7 +205,7 @@ public partial class Transform : Component
     public Quaternion localRotation { get => _localRotation; set => _localRotation = value.normalized; }
     public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
-    public Transform parent { get => _parent; set => SetParent(value, true); }
+    public Transform parent => _parent;
     public int childCount => _children.Count;
     public Transform GetChild(int i) => _children[i];
 
