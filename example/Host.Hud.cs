@@ -88,11 +88,9 @@ public partial class Host
 
     static GameObject Made(string name, Transform parent, float x = 0, float y = 0)
     {
-        var go = new GameObject(name);
+        var go = Child(parent, name, x, y);
         Own.Add(go);
         go.layer = 5;
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = new Vector3(x, y, 0);
         return go;
     }
 

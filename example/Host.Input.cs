@@ -1,7 +1,6 @@
 // The controller and the game's reading of it: hold, release, press, stick, keyboard and show heard; each frame, after
 // InControl's tick, the game asks InputMapper through the gamepad map for each action it reads, and acts on it.
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using InControl;
 
@@ -95,7 +94,6 @@ public partial class Host
             if (c == InputControlType.None) Say($"no button {name} ({string.Join(" ", PadButtons.Keys)})");
             return c == InputControlType.None ? null : _pad.GetControl(c);
         }
-        float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
         switch (w[0])
         {
             case "hold" when w.Length is 2 or 3:

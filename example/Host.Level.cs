@@ -1,7 +1,6 @@
 // The level: the local player with its backpack and camera, and a giant; level, enemy, melee and show view; each frame
 // the local camera's GamepadLookUpdate with the right stick.
 using System;
-using System.Globalization;
 using System.Linq;
 using CharacterDestruction;
 using Enemies;
@@ -28,7 +27,7 @@ public partial class Host
                 Level();
                 break;
             case "enemy" when w.Length == 3 && Giant != null:
-                float far = Metres(w[1]), right = Metres(w[2]);
+                float far = Number(w[1]), right = Number(w[2]);
                 var eye = Cam.transform.position;
                 var rot = Quaternion.Euler(0f, Cam.m_yaw + right, 0f);
                 Giant.transform.position = new Vector3(eye.x, 0f, eye.z) + rot * Vector3.forward * far;
@@ -48,8 +47,6 @@ public partial class Host
                 break;
         }
     }
-
-    static float Metres(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
     // The game turns the local camera by the right stick, scaled by its look speed.
     partial void LevelFrame()
@@ -76,9 +73,7 @@ public partial class Host
         Local.Owner = owner;
         Local.PlayerName = owner.NickName;
         Local.Inventory = new PlayerInventoryBase { Owner = Local };
-        var eyes = new GameObject("Eyes").transform;
-        eyes.SetParent(Local.transform, false);
-        eyes.localPosition = new Vector3(0f, 1.6f, 0f);
+        var eyes = Child(Local.transform, "Eyes", 0f, 1.6f).transform;
         Cam = new GameObject("FPSCamera").AddComponent<FPSCamera>();
         Cam.transform.SetParent(eyes, false);
         Cam.Owner = Local;
@@ -105,8 +100,7 @@ public partial class Host
 
     T Give<T>(PlayerBackpack pack, InventorySlot slot, string name, int pellets) where T : ItemEquippable
     {
-        var item = new GameObject(name).AddComponent<T>();
-        item.transform.SetParent(Local.transform, false);
+        var item = Child(Local.transform, name).AddComponent<T>();
         item.ArchetypeData = new GameData.ArchetypeDataBlock { name = name, ShotgunBulletCount = pellets };
         pack.Slots[slot] = new BackpackItem { Instance = item, Status = eInventoryItemStatus.Available };
         return item;
@@ -136,9 +130,8 @@ public partial class Host
 
     static Dam_EnemyDamageLimb Limb(EnemyAgent e, CD_CharacterDestruction body, string name, eBodyPart part, Vector3 at, Vector3 size, eLimbDamageType type)
     {
-        var go = new GameObject(name) { layer = LayerManager.LAYER_ENEMY_DAMAGABLE };
-        go.transform.SetParent(e.transform, false);
-        go.transform.localPosition = at;
+        var go = Child(e.transform, name, at.x, at.y, at.z);
+        go.layer = LayerManager.LAYER_ENEMY_DAMAGABLE;
         go.AddComponent<BoxCollider>().size = size;
         var limb = go.AddComponent<Dam_EnemyDamageLimb>();
         bool breaks = part != eBodyPart.Chest;

@@ -100,13 +100,8 @@ public partial class Host
         Say($"main menu: page {layer.m_currentPageEnum} with {MenuButtons.Length} buttons, the cursor at (0, 0), a panel open over NEWS");
     }
 
-    static T Child<T>(Transform parent, string name, float x, float y, float z) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = new Vector3(x, y, z);
-        return go.AddComponent<T>();
-    }
+    static T Child<T>(Transform parent, string name, float x, float y, float z) where T : Component =>
+        Child(parent, name, x, y, z).AddComponent<T>();
 
     void ShowMenu()
     {

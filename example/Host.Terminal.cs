@@ -59,8 +59,7 @@ public partial class Host
     LG_ComputerTerminal MakeTerminal(int n, LG_Zone zone)
     {
         var go = new GameObject("Terminal " + n);
-        var screen = new GameObject("Screen");
-        screen.transform.SetParent(go.transform, false);
+        var screen = Child(go.transform, "Screen");
         var t = go.AddComponent<LG_ComputerTerminal>();
         t.m_text = screen.AddComponent<TMPro.TextMeshPro>();
         t.PublicName = "TERMINAL_" + n;

@@ -37,6 +37,18 @@ public partial class Host
         plugin.Load();
     }
 
+    // A new object under a parent, at a place in it
+    static GameObject Child(Transform parent, string name, float x = 0, float y = 0, float z = 0)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.transform.localPosition = new Vector3(x, y, z);
+        return go;
+    }
+
+    // A number as the command line gives it
+    static float Number(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+
     public static void Say(string text) => Console.WriteLine("game: " + text);
 
     // The plug-in's check commands are read from beside its config file

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -10,12 +9,6 @@ namespace Tests;
 public class AimTests
 {
     static Host H => Game.Host;
-
-    // A fresh level with nothing held and the stick at rest, then the lines
-    static string Start(string lines) => Game.Run("release LT\nrelease RT\nstick right 0 0\nlevel\n" + lines);
-
-    // The pad touched, so that it counts as just used
-    static void Touch() => Game.Run("stick left 0.02 0\nframes 1\nstick left 0 0\nframes 1");
 
     static Vector3 Part(string name) => H.Giant.Damage.DamageLimbs.First(l => l.name == name).GetComponent<Collider>().bounds.center;
 
@@ -34,7 +27,7 @@ public class AimTests
     [Fact]
     public void Aiming_snaps_most_of_the_way_onto_the_head_within_the_snap_and_logs()
     {
-        Start("enemy 10 4");
+        Game.Level("enemy 10 4");
         float before = Off(Part("Head"));
         string said = Game.Run("hold LT\nframes 14");
         Assert.True(before > 7f, $"{before}");
@@ -47,8 +40,8 @@ public class AimTests
     [Fact]
     public void The_pull_holds_the_view_on_a_walking_giant()
     {
-        Start("enemy 10 4\nhold LT\nframes 30");
-        Touch();
+        Game.Level("enemy 10 4\nhold LT\nframes 30");
+        Game.Touch();
         Walk(H.Giant.transform, new Vector3(0.025f, 0, 0), 30);
         Assert.True(Off(Part("Head")) < 1.2f, $"{Off(Part("Head"))}");
     }
@@ -56,11 +49,11 @@ public class AimTests
     [Fact]
     public void Follow_takes_half_the_giants_own_movement_and_none_of_the_players()
     {
-        string pull = GiantTests.Set("Pull", "0");
+        string pull = Game.Set("Pull", "0");
         try
         {
-            Start("enemy 10 0\nhold LT\nframes 20");
-            Touch();
+            Game.Level("enemy 10 0\nhold LT\nframes 20");
+            Game.Touch();
             float yaw = H.Cam.m_yaw;
             Walk(H.Giant.transform, new Vector3(0.025f, 0, 0), 20);
             // 0.5 m at 10 m is 2.9 degrees, half of it followed
@@ -69,13 +62,13 @@ public class AimTests
             Walk(H.Local.transform, new Vector3(0.025f, 0, 0), 20);
             Assert.Equal(yaw, H.Cam.m_yaw);
         }
-        finally { GiantTests.Set("Pull", pull); }
+        finally { Game.Set("Pull", pull); }
     }
 
     [Fact]
     public void Pushing_the_stick_away_leaves_the_giant()
     {
-        Start("enemy 10 4\nhold LT\nframes 30\nstick right -0.5 0\nframes 10\nstick right 0 0\nframes 1");
+        Game.Level("enemy 10 4\nhold LT\nframes 30\nstick right -0.5 0\nframes 10\nstick right 0 0\nframes 1");
         float yaw = H.Cam.m_yaw;
         Game.Run("frames 20");
         Assert.True(yaw < -5f, $"{yaw}");
@@ -85,7 +78,7 @@ public class AimTests
     [Fact]
     public void With_the_crosshair_on_it_and_not_aiming_the_stick_turns_slower()
     {
-        Start("enemy 10 4\nhold LT\nframes 30\nrelease LT\nframes 1");
+        Game.Level("enemy 10 4\nhold LT\nframes 30\nrelease LT\nframes 1");
         float yaw = H.Cam.m_yaw;
         Game.Run("stick right 0.3 0\nframes 3\nstick right 0 0");
         // 0.9 degrees a frame, slowed to 1 - 0.7 x 0.35
@@ -99,32 +92,32 @@ public class AimTests
     [Fact]
     public void Strength_0_turns_nothing()
     {
-        string was = GiantTests.Set("Strength", "0");
+        string was = Game.Set("Strength", "0");
         try
         {
-            Start("enemy 10 4\nhold LT\nframes 20");
+            Game.Level("enemy 10 4\nhold LT\nframes 20");
             Assert.Equal(0f, H.Cam.m_yaw);
             Assert.Equal(0f, H.Cam.m_pitch);
         }
-        finally { GiantTests.Set("Strength", was); }
+        finally { Game.Set("Strength", was); }
     }
 
     [Fact]
     public void Aim_at_Body_takes_the_body()
     {
-        string was = GiantTests.Set("Aim at", "Body");
+        string was = Game.Set("Aim at", "Body");
         try
         {
-            Start("enemy 10 4\nhold LT\nframes 40");
+            Game.Level("enemy 10 4\nhold LT\nframes 40");
             Assert.True(Off(Part("Chest")) < 1f, $"{Off(Part("Chest"))}");
         }
-        finally { GiantTests.Set("Aim at", was); }
+        finally { Game.Set("Aim at", was); }
     }
 
     [Fact]
     public void A_melee_weapon_takes_an_arm_or_leg_within_reach()
     {
-        Start("enemy 2 10");
+        Game.Level("enemy 2 10");
         H.Local.Inventory.Wield(Player.InventorySlot.GearMelee);
         Game.Run("hold RT\nframes 30");
         string[] limbs = { "LeftArm", "RightArm", "LeftLeg", "RightLeg" };
@@ -138,7 +131,7 @@ public class AimTests
     [Fact]
     public void A_player_on_the_keyboard_gets_nothing()
     {
-        Start("enemy 10 4\nkeyboard\nframes 100");
+        Game.Level("enemy 10 4\nkeyboard\nframes 100");
         H.Local.Inventory.WieldedItem.Aim(true);
         Game.Run("frames 20");
         H.Local.Inventory.WieldedItem.Aim(false);

@@ -10,8 +10,8 @@ namespace Tests;
 // Jobs 3 to 6: the game's button questions answered from the player's own buttons, the bumpers, the names, sprint toggle.
 public class ButtonTests
 {
-    // The plug-in loaded before a setting is touched.
-    public ButtonTests() => _ = Game.Host;
+    // Each test in a fresh level: no menu left open, nothing held.
+    public ButtonTests() => Game.Level();
 
     static int Count(string said, string what) => Regex.Matches(said, Regex.Escape(what)).Count;
 
@@ -77,7 +77,7 @@ public class ButtonTests
     [Fact]
     public void RB_steps_main_special_melee_passing_what_cannot_be_wielded()
     {
-        Game.Run("level\npress Up\nframes 70");
+        Game.Run("press Up\nframes 70");
         Assert.Contains("game: wields GearSpecial", Game.Run("press RB\nframes 70"));
         Assert.Contains("game: wields GearMelee", Game.Run("press RB\nframes 70"));
         Assert.Contains("game: wields GearStandard", Game.Run("press RB\nframes 70"));
@@ -90,7 +90,6 @@ public class ButtonTests
     [Fact]
     public void The_tool_button_steps_tool_pack_consumable()
     {
-        Game.Run("level");
         string said = Game.Run("press Down\nframes 70\npress Down\nframes 70\npress Down\nframes 70\npress Down\nframes 70");
         Assert.Matches("wields GearClass(.|\n)*wields ResourcePack(.|\n)*wields Consumable(.|\n)*wields GearClass", said);
     }
@@ -98,7 +97,7 @@ public class ButtonTests
     [Fact]
     public void With_the_tool_in_hand_RB_held_a_quarter_second_is_use_and_a_tap_a_step()
     {
-        string said = Game.Run("level\npress Up\nframes 70\npress Down\nframes 70");
+        string said = Game.Run("press Up\nframes 70\npress Down\nframes 70");
         Assert.Contains("game: wields GearClass", said);
         var inv = Player.PlayerManager.GetLocalPlayerAgent().Inventory;
         said = Game.Run("hold RB\nframes 10");
@@ -118,25 +117,18 @@ public class ButtonTests
     public void The_prompt_for_use_names_the_players_own_button_in_the_players_names()
     {
         Buttons.Set(1, Act.Use, InputControlType.Action3);
+        string names = null;
         try
         {
             Assert.Contains("Use X,", Game.Run("press A\nshow heard"));
             Settings.TestSet("button names", true);
             Assert.Contains("Use Y,", Game.Run("show heard"));
-            PlayerNames(1, "PlayStation");
+            names = Game.Set("Player 1 button names", "PlayStation");
             Assert.Contains("Use Square,", Game.Run("show heard"));
             // the keyboard used last: the game's own names
             Assert.Contains("Use E,", Game.Run("keyboard\nshow heard"));
         }
-        finally { Settings.TestSet("button names", false); PlayerNames(1, "Default"); Buttons.Reset(1); }
-    }
-
-    // The player's names as its line in the file says, read again by the plug-in within a second.
-    static void PlayerNames(int n, string names)
-    {
-        string file = File.ReadAllText(Game.Config);
-        File.WriteAllText(Game.Config, Regex.Replace(file, $@"Player {n} button names = \w+", $"Player {n} button names = {names}"));
-        Game.Run("frames 65");
+        finally { Settings.TestSet("button names", false); if (names != null) Game.Set("Player 1 button names", names); Buttons.Reset(1); }
     }
 
     [Fact]

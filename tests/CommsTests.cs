@@ -7,9 +7,11 @@ namespace Tests;
 // Issue 6: the communication menu on a controller: Back opens it, the D-pad moves, A picks, B steps back.
 public class CommsTests
 {
+    public CommsTests() => _ = Game.Host;
+
     const string First = "game: comms open, title 'COMMUNICATION': ";
 
-    static string Open(string then) => Game.Run("level\nframes 2\npress Back\nshow comms\n" + then);
+    static string Open(string then) => Game.Level("frames 2\npress Back\nshow comms\n" + then);
 
     [Fact]
     public void Back_opens_A_goes_into_a_category_B_climbs_back_and_closes()
@@ -67,7 +69,7 @@ public class CommsTests
     [Fact]
     public void The_menu_opens_only_in_play()
     {
-        Game.Run("level");
+        Game.Level();
         FocusStateManager.ChangeState(eFocusState.Map);
         try { Assert.Contains("game: comms closed", Game.Run("press Back\nframes 40\nshow comms")); }
         finally { FocusStateManager.ChangeState(eFocusState.FPS); }

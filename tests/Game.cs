@@ -35,6 +35,32 @@ public static class Game
         Settings.TestSet("button names", false);
     }
 
+    // A fresh level with nothing held and the sticks at rest, then the lines
+    public static string Level(string then = "") => Run("release LT\nrelease RT\nstick left 0 0\nstick right 0 0\nlevel\n" + then);
+
+    // The pad touched, so that it counts as just used
+    public static void Touch() => Run("stick left 0.02 0\nframes 1\nstick left 0 0\nframes 1");
+
+    // A setting written into the plug-in's file as a player would, read again within a second; gives the value it had
+    public static string Set(string key, string value)
+    {
+        string[] lines = File.ReadAllLines(Config);
+        int i = Array.FindIndex(lines, l => l.StartsWith(key + " = "));
+        string was = lines[i][(key.Length + 3)..];
+        lines[i] = $"{key} = {value}";
+        Write(string.Join('\n', lines) + "\n");
+        Run("frames 70");
+        return was;
+    }
+
+    // The plug-in's file written anew; its time moved on even where the clock is coarse, so the plug-in sees a change
+    public static void Write(string text)
+    {
+        var was = File.GetLastWriteTimeUtc(Config);
+        File.WriteAllText(Config, text);
+        if (File.GetLastWriteTimeUtc(Config) <= was) File.SetLastWriteTimeUtc(Config, was.AddMilliseconds(1));
+    }
+
     // Runs the lines, one command each, and returns what was printed meanwhile
     public static string Run(string lines) => Capture(() =>
     {

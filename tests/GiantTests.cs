@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Xunit;
 
 namespace Tests;
@@ -7,20 +5,12 @@ namespace Tests;
 // Job 10: a controller player's melee on a giant, from any side, passed on to a part that can break.
 public class GiantTests
 {
-    // A setting written into the plug-in's file as a player would, read again within a second; gives the value it had
-    internal static string Set(string key, string value)
-    {
-        string[] lines = File.ReadAllLines(Game.Config);
-        int i = Array.FindIndex(lines, l => l.StartsWith(key + " = "));
-        string was = lines[i][(key.Length + 3)..];
-        lines[i] = $"{key} = {value}";
-        File.WriteAllLines(Game.Config, lines);
-        Game.Run("frames 70");
-        return was;
-    }
-
     // A fresh level, the giant 2 m ahead, the pad just used
-    static void Start() => Game.Run("release LT\nrelease RT\nstick right 0 0\nlevel\nenemy 2 0\nstick left 0.02 0\nframes 1\nstick left 0 0\nframes 1");
+    static void Start()
+    {
+        Game.Level("enemy 2 0");
+        Game.Touch();
+    }
 
     [Fact]
     public void A_hit_from_the_front_counts_as_from_behind()
@@ -41,7 +31,7 @@ public class GiantTests
     [Fact]
     public void A_near_miss_passes_only_within_its_reach()
     {
-        string finds = Set("Giants melee finds a part", "false"), near = Set("Giants melee near miss", "true");
+        string finds = Game.Set("Giants melee finds a part", "false"), near = Game.Set("Giants melee near miss", "true");
         try
         {
             Start();
@@ -52,8 +42,8 @@ public class GiantTests
         }
         finally
         {
-            Set("Giants melee finds a part", finds);
-            Set("Giants melee near miss", near);
+            Game.Set("Giants melee finds a part", finds);
+            Game.Set("Giants melee near miss", near);
         }
     }
 

@@ -1,4 +1,3 @@
-using System.IO;
 using PadAssist;
 using Xunit;
 using InControl;
@@ -8,8 +7,10 @@ namespace Tests;
 // Issue 8: the buttons in the game's HUD, beside the inventory lines, the flashlight and under the objectives.
 public class HudTests
 {
+    public HudTests() => _ = Game.Host;
+
     // A fresh level with the gun in hand and the pad used last (D-pad up takes the main weapon out).
-    static string Level(string then = "") => Game.Run("level\npress Up\nframes 10\n" + then + "show hud");
+    static string Level(string then = "") => Game.Level("press Up\nframes 10\n" + then + "show hud");
 
     static Player.PlayerAgent Agent => Player.PlayerManager.GetLocalPlayerAgent();
 
@@ -67,18 +68,10 @@ public class HudTests
     [Fact]
     public void With_buttons_on_HUD_off_they_hide()
     {
-        string was = File.ReadAllText(Game.Config);
-        try
-        {
-            Level();
-            File.WriteAllText(Game.Config, was.Replace("Player 1 buttons on HUD = true", "Player 1 buttons on HUD = false"));
-            Assert.Contains("game: hud under the objectives: nothing", Game.Run("frames 70\nshow hud"));
-        }
-        finally
-        {
-            File.WriteAllText(Game.Config, was);
-            Game.Run("frames 70");
-        }
+        Level();
+        string was = Game.Set("Player 1 buttons on HUD", "false");
+        try { Assert.Contains("game: hud under the objectives: nothing", Game.Run("show hud")); }
+        finally { Game.Set("Player 1 buttons on HUD", was); }
     }
 
     [Fact]

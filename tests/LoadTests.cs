@@ -6,6 +6,9 @@ namespace Tests;
 
 public class LoadTests
 {
+    // The plug-in loaded before a setting is touched.
+    public LoadTests() => _ = Game.Host;
+
     [Fact]
     public void Load_takes_the_old_file_and_the_split_screen_settings_over()
     {
@@ -34,14 +37,14 @@ public class LoadTests
         string before = File.ReadAllText(Game.Config);
         try
         {
-            File.WriteAllText(Game.Config, before.Replace("\nPlayer 1 = \n", "\nPlayer 1 = Jump=X\n"));
+            Game.Write(before.Replace("\nPlayer 1 = \n", "\nPlayer 1 = Jump=X\n"));
             string said = Game.Run("frames 62");
             Assert.Contains("settings read again", said);
             Assert.Contains("Jump X", Buttons.Line(1));
         }
         finally
         {
-            File.WriteAllText(Game.Config, before);
+            Game.Write(before);
             Game.Run("frames 62");
         }
         Assert.Equal("the mod's buttons", Buttons.Line(1));
