@@ -54,6 +54,8 @@ public partial class Host
         var m = InputMapper.Current;
         m.Update();
         var map = m.m_currentGamepadMap;
+        // the game reads the player's actions in play only, not in a menu or at a terminal
+        if (FocusStateManager.CurrentState != eFocusState.FPS) return;
         foreach (var a in Heard)
         {
             bool down = m.DoGetButtonDown(a, map), held = m.DoGetButton(a, map), up = m.DoGetButtonUp(a, map);
