@@ -484,6 +484,8 @@ namespace PadAssist
                 case InputAction.Flashlight: act = Act.Flashlight; return true;
                 case InputAction.Aim: act = Act.Aim; return true;
                 case InputAction.Fire: act = Act.Fire; return true;
+                // The game's sprint is Dash, so it answers to the player's run button as Run does.
+                case InputAction.Dash:
                 case InputAction.Run: act = Act.Run; return true;
                 case InputAction.Ping: act = Act.Ping; return true;
                 case InputAction.Map: act = Act.Map; return true;

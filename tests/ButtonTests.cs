@@ -148,14 +148,20 @@ public class ButtonTests
     }
 
     [Fact]
-    public void With_sprint_toggle_off_dash_is_never_held()
+    public void With_sprint_toggle_off_dash_is_held_only_while_the_players_own_run_button_is()
     {
         Settings.TestSet("sprint toggle", false);
         try
         {
             string said = Game.Run("stick left 0 1\npress L3\nframes 30\nshow heard");
             Assert.DoesNotContain("Dash", Held(said));
+            // The run button moved off L3: the game's Dash follows it, and L3 is no longer Dash.
+            Buttons.Set(1, Act.Run, InputControlType.Action4);
+            said = Game.Run("hold Y\nframes 10\nshow heard");
+            Assert.Contains("Dash", Held(said));
+            Assert.Contains("Dash Y,", said);
+            Assert.DoesNotContain("Dash", Held(Game.Run("release Y\nhold L3\nframes 10\nshow heard")));
         }
-        finally { Settings.TestSet("sprint toggle", true); Game.Run("stick left 0 0\nframes 40"); }
+        finally { Settings.TestSet("sprint toggle", true); Buttons.Reset(1); Game.Run("release Y\nrelease L3\nstick left 0 0\nframes 40"); }
     }
 }
