@@ -28,13 +28,15 @@ internal static partial class AimAssist
             Rest(s);
         }
         s.Slow = 1f;
-        // Only a player on a controller: the mouse and keyboard get nothing.
-        if (owner == null || !Pad.JustUsed(Pad.Of(owner)))
+        InControl.InputDevice pad = owner != null ? Pad.Of(owner) : null;
+        if (Pad.JustUsed(pad)) s.PadAt = now;
+        // Only a player on a controller: from its use until the mouse or keyboard is used after it (player 1's,
+        // by the game's last used map, as the HUD buttons read it), or until it is gone. A pad held still still counts.
+        if (pad == null || s.PadAt < 0f || (Players.Now.NumberOf(owner) == 1 && !Reads.PadUsedLast()))
         {
             Rest(s);
             return;
         }
-        s.PadAt = now;
 
         ItemEquippable item = owner.Inventory != null ? owner.Inventory.WieldedItem : null;
         nint itemAt = item != null ? item.Pointer : IntPtr.Zero;
@@ -78,6 +80,15 @@ internal static partial class AimAssist
         float stickYaw = Mathf.DeltaAngle(s.YawBefore, cam.m_yaw);
         float stickPitch = cam.m_pitch - s.PitchBefore;
 
+        // Follow: the spot's own movement since the frame before, seen from where the camera is now. It goes before
+        // the target is checked, so an enemy that moved is measured from where the view went along with it.
+        if (s.Enemy != null && s.Bone != null && s.SpotOf == s.Bone.Pointer && now - s.SpotAt < 0.1f)
+        {
+            Vector3 was = In(frame, Minus(s.SpotPos, pos));
+            Vector3 at = In(frame, Minus(Spot(s), pos));
+            float follow = Settings.AimFollow;
+            Turned(s, cam, Mathf.DeltaAngle(Yaw(was), Yaw(at)) * follow, (Pitch(at) - Pitch(was)) * follow, ref s.SumFollow);
+        }
         if (s.Enemy != null && !Holds(s, pos, range, reach, frame, stickYaw, stickPitch, now)) Drop(s);
         if (s.Enemy == null && now >= s.PickAt)
         {
@@ -90,16 +101,7 @@ internal static partial class AimAssist
         Vector3 spot = Spot(s);
         Vector3 to = In(frame, Minus(spot, pos));
         float dt = Time.unscaledDeltaTime;
-
-        // Follow: the spot's own movement since the frame before, seen from where the camera is now.
-        nint spotOf = s.Bone.Pointer;
-        if (s.SpotOf == spotOf && now - s.SpotAt < 0.1f)
-        {
-            Vector3 was = In(frame, Minus(s.SpotPos, pos));
-            float follow = Settings.AimFollow;
-            Turned(s, cam, Mathf.DeltaAngle(Yaw(was), Yaw(to)) * follow, (Pitch(to) - Pitch(was)) * follow, ref s.SumFollow);
-        }
-        s.SpotOf = spotOf;
+        s.SpotOf = s.Bone.Pointer;
         s.SpotAt = now;
         s.SpotPos = spot;
 
@@ -138,7 +140,8 @@ internal static partial class AimAssist
     {
         EnemyAgent e = s.Enemy;
         if (!e.Alive || (s.Limb != null && s.Limb.IsDestroyed) || s.Bone == null) return false;
-        Vector3 to = Minus(Body(e), pos);
+        // Melee keeps to the part held, so a leg within reach stays the target.
+        Vector3 to = Minus(s.Melee != null ? Spot(s) : Body(e), pos);
         float far = Length(to);
         if (far > range || Angle(Forward(s.Cam, frame), to) - Width(far) > reach) return false;
         if (!Away(s, frame, Minus(Spot(s), pos), stickYaw, stickPitch, far)) return true;
@@ -159,8 +162,9 @@ internal static partial class AimAssist
             {
                 Dam_EnemyDamageLimb limb = c.GetComponent<Dam_EnemyDamageLimb>();
                 EnemyAgent e = limb != null && limb.m_base != null ? limb.m_base.Owner : null;
-                if (e == null || !seen.Add(e.Pointer) || !e.Alive || (e.Pointer == s.Left && now < s.LeftUntil)) continue;
-                Vector3 to = Minus(Body(e), pos);
+                if (e == null || !e.Alive || (e.Pointer == s.Left && now < s.LeftUntil)) continue;
+                // With melee an enemy is within reach when one of its parts is; guns measure from its body.
+                Vector3 to = Minus(s.Melee != null ? c.bounds.center : Body(e), pos);
                 float far = Length(to);
                 float off = Angle(forward, to) - Width(far);
                 if (far > range || off > reach || Away(s, frame, to, stickYaw, stickPitch, far)) continue;
@@ -172,11 +176,12 @@ internal static partial class AimAssist
             }
         }
         near.Sort((a, b) => a.Off.CompareTo(b.Off));
+        // Each enemy once, at its nearest part.
         foreach (var (_, e) in near)
         {
             try
             {
-                if (!Choose(s, e, pos, forward, s.Melee != null)) continue;
+                if (!seen.Add(e.Pointer) || !Choose(s, e, pos, forward, s.Melee != null)) continue;
                 s.Targets++;
                 return;
             }

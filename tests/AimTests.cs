@@ -47,6 +47,13 @@ public class AimTests
     }
 
     [Fact]
+    public void A_controller_held_still_keeps_helping_onto_a_giant_that_stepped_aside()
+    {
+        Game.Level("enemy 10 4\nhold LT\nframes 180\nenemy 10 12\nframes 60");
+        Assert.True(Off(Part("Head")) < 2f, $"{Off(Part("Head"))}");
+    }
+
+    [Fact]
     public void Follow_takes_half_the_giants_own_movement_and_none_of_the_players()
     {
         string pull = Game.Set("Pull", "0");
@@ -126,6 +133,14 @@ public class AimTests
         float yaw = H.Cam.m_yaw;
         Game.Run("hold RT\nframes 30\nrelease RT");
         Assert.Equal(yaw, H.Cam.m_yaw);
+    }
+
+    [Fact]
+    public void A_knife_on_the_legs_at_close_range_takes_a_leg_and_keeps_to_it()
+    {
+        Game.Level("press LB\nenemy 3 0\nstick right 0 -1\nframes 5\nstick right 0 0\nhold RT\nframes 40");
+        Assert.Contains("target Giant's leg", Game.Run("check state\nframes 62"));
+        Assert.Contains("target Giant's leg", Game.Run("check state\nframes 62"));
     }
 
     [Fact]
