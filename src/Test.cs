@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using BepInEx;
@@ -12,6 +13,7 @@ internal static class Test
     static string _path;
     static float _lookAt;
     static int _errors;
+    static readonly Queue<string> _menu = new(); // menu lines not yet handed on
 
     const string Commands = "state, set NAME on|off, menu up|down|left|right|b, click KEY, key NAME, terminal SECONDS";
 
@@ -23,8 +25,15 @@ internal static class Test
         catch (Exception e) { if (_errors++ < 10) Plugin.L.LogError($"test: {_path} couldn't be emptied ({e.Message})"); }
     }
 
-    // At most once a second of unscaled time: the lines found are taken and the file emptied, then each is run
+    // The menu takes one key a frame, so the menu lines are handed on to it one a frame, in order
     internal static void Update()
+    {
+        Look();
+        if (_menu.Count > 0) MenuPad.TestKey(_menu.Dequeue());
+    }
+
+    // At most once a second of unscaled time: the lines found are taken and the file emptied, then each is run
+    static void Look()
     {
         float now = UnityEngine.Time.unscaledTime;
         if (_path is null || now < _lookAt) return;
@@ -62,8 +71,8 @@ internal static class Test
                 Say(line, Settings.TestSet(name, last == "on") ?? $"no setting named {name}");
                 return;
             case "menu" when w.Length == 2 && last is "up" or "down" or "left" or "right" or "b":
-                MenuPad.TestKey(last);
-                Say(line, $"{last} pressed on the menu at the next frame");
+                _menu.Enqueue(last);
+                Say(line, $"{last} pressed on the menu {(_menu.Count == 1 ? "at the next frame" : $"{_menu.Count} frames from now")}");
                 return;
             case "click" when rest.Length > 0:
                 Say(line, ControllersPage.Click(rest));

@@ -30,6 +30,13 @@ public class CheckTests
     }
 
     [Fact]
+    public void Menu_lines_written_together_are_each_taken_in_order()
+    {
+        string said = Game.Run("menu\ncheck menu up\ncheck menu down\nframes 70\ncheck state\nframes 62");
+        Assert.Contains("last: CM_PageBase: down from (0, 199) to SETTINGS", said);
+    }
+
+    [Fact]
     public void Lines_of_no_command_or_no_setting_are_answered_so()
     {
         string said = Game.Run("check dance\ncheck set flying on\ncheck key Jump\nframes 62");
