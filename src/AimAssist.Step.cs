@@ -162,8 +162,9 @@ internal static partial class AimAssist
             {
                 Dam_EnemyDamageLimb limb = c.GetComponent<Dam_EnemyDamageLimb>();
                 EnemyAgent e = limb != null && limb.m_base != null ? limb.m_base.Owner : null;
-                if (e == null || !e.Alive || (e.Pointer == s.Left && now < s.LeftUntil)) continue;
-                // With melee an enemy is within reach when one of its parts is; guns measure from its body.
+                // A gun measures each enemy once, from its body; melee measures every part, as an enemy is within reach
+                // when one of its parts is.
+                if (e == null || (s.Melee == null && !seen.Add(e.Pointer)) || !e.Alive || (e.Pointer == s.Left && now < s.LeftUntil)) continue;
                 Vector3 to = Minus(s.Melee != null ? c.bounds.center : Body(e), pos);
                 float far = Length(to);
                 float off = Angle(forward, to) - Width(far);
@@ -176,12 +177,12 @@ internal static partial class AimAssist
             }
         }
         near.Sort((a, b) => a.Off.CompareTo(b.Off));
-        // Each enemy once, at its nearest part.
         foreach (var (_, e) in near)
         {
             try
             {
-                if (!seen.Add(e.Pointer) || !Choose(s, e, pos, forward, s.Melee != null)) continue;
+                // Melee: each enemy once, at its nearest part.
+                if ((s.Melee != null && !seen.Add(e.Pointer)) || !Choose(s, e, pos, forward, s.Melee != null)) continue;
                 s.Targets++;
                 return;
             }
