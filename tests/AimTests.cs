@@ -41,7 +41,6 @@ public class AimTests
     public void The_pull_holds_the_view_on_a_walking_giant()
     {
         Game.Level("enemy 10 4\nhold LT\nframes 30");
-        Game.Touch();
         Walk(H.Giant.transform, new Vector3(0.025f, 0, 0), 30);
         Assert.True(Off(Part("Head")) < 1.2f, $"{Off(Part("Head"))}");
     }
@@ -60,7 +59,6 @@ public class AimTests
         try
         {
             Game.Level("enemy 10 0\nhold LT\nframes 20");
-            Game.Touch();
             float yaw = H.Cam.m_yaw;
             Walk(H.Giant.transform, new Vector3(0.025f, 0, 0), 20);
             // 0.5 m at 10 m is 2.9 degrees, half of it followed
