@@ -162,11 +162,13 @@ public static class Drawing
                     if (on && !click)
                         foreach (var (dx, dy) in new[] { (0f, -1f), (0f, 1f), (-1f, 0f), (1f, 0f) })
                         {
-                            // Ticks from 16 to 20 px out sit just outside the 13 px socket.
+                            // Ticks from 16 to 20 px out sit just outside the 13 px socket. The
+                            // outer one would reach 37 px from the cell's centre, so it is cut at
+                            // the cell's edge, 32 px out, and stays out of the icon beside it.
                             float ax = x + dx * 16, ay = cy + dy * 16, bx = x + dx * 20, by = cy + dy * 20;
                             r.Fill(MathF.Min(ax, bx) - 2, MathF.Min(ay, by) - 2,
                                    MathF.Max(ax, bx) + 2, MathF.Max(ay, by) + 2,
-                                (px, py) => Sd.Segment(px, py, ax, ay, bx, by, 1.5f), Lit);
+                                (px, py) => MathF.Max(Sd.Segment(px, py, ax, ay, bx, by, 1.5f), MathF.Abs(px - cx) - IconPx / 2f), Lit);
                         }
                 }
                 break;

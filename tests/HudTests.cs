@@ -83,4 +83,15 @@ public class HudTests
         foreach (var t in GuiManager.PlayerLayer.GetComponentsInChildren<UnityEngine.Transform>(true))
             if (t.gameObject.name.StartsWith("PadAssist")) Assert.Equal(9, t.gameObject.layer);
     }
+
+    [Fact]
+    public void A_stick_icon_paints_nothing_into_the_icon_beside_it()
+    {
+        // LStick's cell starts at x 192 on the row from y 128; RT's cell lies left of it.
+        var sheet = Drawing.Icons().Bytes(false);
+        int Alpha(int x) => sheet[(160 * Drawing.IconCols * Drawing.IconPx + x) * 4 + 3];
+        for (int x = 184; x < 192; x++) Assert.Equal(0, Alpha(x));
+        // The left stick's outer tick still shows at its own cell's edge.
+        Assert.Equal(255, Alpha(192));
+    }
 }
