@@ -38,7 +38,7 @@ public static class ControllersPage
     /// </summary>
     private const uint Yellow = 0xFFD166;
     // the actions a button can be given
-    private const int Choosable = 19;
+    private const int Choosable = Buttons.Acts;
 
     private static readonly Dictionary<string, Made> Pieces = new();
     private static readonly List<Made> Hits = new();
@@ -198,8 +198,8 @@ public static class ControllersPage
 
         // A window without a RectTransform is taken as 1020 x 900. The page is laid out 1020 wide,
         // so a 1530 wide window gives a scale of 1.5.
-        Rect window = _window.GetComponent<RectTransform>()?.rect ?? new Rect(0f, -900f, 1020f, 900f);
-        float scale = window.width > 1f ? window.width / 1020f : 1f;
+        Rect window = _window.GetComponent<RectTransform>()?.rect ?? new Rect(0f, -ControllersView.Height, ControllersView.Width, ControllersView.Height);
+        float scale = window.width > 1f ? window.width / ControllersView.Width : 1f;
 
         // the drawing sits a little in front of the page's content
         var container = _window.m_contentContainer;
@@ -558,8 +558,7 @@ public static class ControllersPage
 
     private static string AllFoot(string hover)
     {
-        string setting = "Sprint toggle";
-        return $"<color={Hex(0xFFFFFF)}>{setting}</color>, for every player on a controller. "
+        return $"<color={Hex(ControllersView.White)}>Sprint toggle</color>, for every player on a controller. "
             + "On: one press of run keeps you running until you let go of the stick. "
             + "Off: run has to be held, as in the game without the mod. "
             + "The game's own Sprint Toggle (Gameplay) is another switch.";
@@ -812,12 +811,12 @@ public static class ControllersPage
     private static void Set(Made o, ControllersView.Piece p)
     {
         // a unit square or a 1x1 px sprite is scaled to the size it has to take
-        float left_ = p.X + p.W * 0.5f, top = -(p.Y + p.H * 0.5f);
+        float centreX = p.X + p.W * 0.5f, centreY = -(p.Y + p.H * 0.5f);
         switch (p.Kind)
         {
             case ControllersView.Kind.Band:
                 o.Sprite.color = Colour(p);
-                o.Go.transform.localPosition = new Vector3(left_, top, 0f);
+                o.Go.transform.localPosition = new Vector3(centreX, centreY, 0f);
                 o.Go.transform.localScale = new Vector3(p.W, p.H, 1f);
                 break;
 
@@ -827,7 +826,7 @@ public static class ControllersPage
                 break;
 
             case ControllersView.Kind.Picture:
-                o.Go.transform.localPosition = new Vector3(left_, top, 0f);
+                o.Go.transform.localPosition = new Vector3(centreX, centreY, 0f);
                 // The pad picture is scaled from a 340 x 240 base, so W 680 gives 2.
                 o.Go.transform.localScale = new Vector3(p.W / 340f, p.H / 240f, 1f);
                 break;
@@ -836,7 +835,7 @@ public static class ControllersPage
                 o.Sprite.sprite = Sprites.Part(p.Spot);
                 o.Sprite.color = Colour(p);
                 (float Left, float Top, float Right, float Bottom) bounds = Drawing.Box(p.Spot);
-                o.Go.transform.localPosition = new Vector3(left_, top, 0f);
+                o.Go.transform.localPosition = new Vector3(centreX, centreY, 0f);
                 // A part is scaled by its own box from Drawing.Box, so it takes exactly the W by H
                 // the model gives.
                 o.Go.transform.localScale = new Vector3(p.W / (bounds.Right - bounds.Left), p.H / (bounds.Bottom - bounds.Top), 1f);
@@ -845,7 +844,7 @@ public static class ControllersPage
             case ControllersView.Kind.Icon:
                 o.Sprite.sprite = Sprites.Icon(p.Icon);
                 o.Sprite.color = Colour(p);
-                o.Go.transform.localPosition = new Vector3(left_, top, 0f);
+                o.Go.transform.localPosition = new Vector3(centreX, centreY, 0f);
                 // Icons are scaled from a 40 x 40 base.
                 o.Go.transform.localScale = new Vector3(p.W / 40f, p.H / 40f, 1f);
                 break;
@@ -872,7 +871,7 @@ public static class ControllersPage
             case ControllersView.Kind.Hit:
                 o.Does = p.Text;
                 // A piece with no alpha sits one unit further back, behind the others at z 0.
-                o.Go.transform.localPosition = new Vector3(left_, top, p.Alpha <= 0f ? 1f : 0f);
+                o.Go.transform.localPosition = new Vector3(centreX, centreY, p.Alpha <= 0f ? 1f : 0f);
                 // the collider covers the piece's rectangle, in its own frame
                 Transform frame = o.Box.transform;
                 // The rectangle's corners go through world space into the collider's own frame,
@@ -908,32 +907,32 @@ public static class ControllersPage
     private static Made Clickable(ControllersView.Piece p)
     {
         // the game's own item for a click, in a copy of it that draws nothing
-        GameObject product = UnityEngine.Object.Instantiate(_tab.gameObject, _root.transform);
+        GameObject copy = UnityEngine.Object.Instantiate(_tab.gameObject, _root.transform);
         // The copy keeps the tab's components but none of its looks: all its renderers are turned
         // off below.
-        product.name = "PadAssist controllers " + p.Key;
-        product.layer = _layer;
-        product.transform.localRotation = Quaternion.identity;
-        product.transform.localScale = Vector3.one;
-        foreach (Renderer shown in product.GetComponentsInChildren<Renderer>(true))
+        copy.name = "PadAssist controllers " + p.Key;
+        copy.layer = _layer;
+        copy.transform.localRotation = Quaternion.identity;
+        copy.transform.localScale = Vector3.one;
+        foreach (Renderer shown in copy.GetComponentsInChildren<Renderer>(true))
         {
             shown.enabled = false;
         }
 
-        CM_Item item = product.GetComponent<CM_Item>();
-        BoxCollider2D box = product.GetComponent<BoxCollider2D>() ?? product.GetComponentInChildren<BoxCollider2D>(true);
+        CM_Item item = copy.GetComponent<CM_Item>();
+        BoxCollider2D box = copy.GetComponent<BoxCollider2D>() ?? copy.GetComponentInChildren<BoxCollider2D>(true);
         // Without an item or a collider the copy could take no click, so it is removed and no
         // piece is kept for it.
         if (item == null || box == null)
         {
-            UnityEngine.Object.Destroy(product);
+            UnityEngine.Object.Destroy(copy);
             return null;
         }
 
         // A fresh event, so listeners that Instantiate copied with the tab do not fire on this
         // copy.
         item.m_onBtnPress = new UnityEngine.Events.UnityEvent();
-        var made = new Made { Go = product, Item = item, Box = box, Does = p.Text };
+        var made = new Made { Go = copy, Item = item, Box = box, Does = p.Text };
         // The callback reads made.Does when the click happens, not when it is made, so Set can
         // change what a place does without adding a new callback.
         item.OnBtnPressCallback += DelegateSupport.ConvertDelegate<Il2CppSystem.Action<int>>(new Action<int>(_ => Clicked(made.Does)));

@@ -31,7 +31,7 @@ public static class ControllersView
         public Align Align;
         public bool Wrap;
         public bool OneLine;
-        public uint Colour = 0xFFFFFF;
+        public uint Colour = White;
         public float Alpha = 1f;
         public Drawing.Spot Spot;
         public Drawing.Icon Icon;
@@ -79,7 +79,7 @@ public static class ControllersView
     }
 
     public const float Width = 1020, Height = 900;
-    public const uint White = 0xFFFFFF, Grey = 0x8A9299, LineGrey = 5857898, Dark = 0x000000;
+    public const uint White = 0xFFFFFF, Grey = 0x8A9299, LineGrey = 0x59626A, Dark = 0x000000;
 
     private const float M = 22f;            // the side margin
     private const float TabsTop = 18f;
@@ -245,11 +245,11 @@ public static class ControllersView
         foreach (Drawing.Spot spot in Enum.GetValues(typeof(Drawing.Spot)))
         {
             var (sx, sy) = Drawing.Middle(spot);
-            var (zw, zh) = HitSize(spot);
+            var (halfW, halfH) = HitSize(spot);
             var (bx, by) = ToScreen(sx, sy);
             // The action is "spot X", the same as the label's, so clicking the part does what
             // clicking its label does.
-            all.Add(Hit("spot " + spot + " part", bx - zw * k, by - zh * k, 2 * zw * k, 2 * zh * k, "spot " + spot));
+            all.Add(Hit("spot " + spot + " part", bx - halfW * k, by - halfH * k, 2 * halfW * k, 2 * halfH * k, "spot " + spot));
         }
 
         float labelsH = 216f * k;
@@ -261,7 +261,7 @@ public static class ControllersView
         {
             var order = side == 0 ? LeftRows : RightRows;
             // These bounds match the groups marked in LeftRows and RightRows.
-            int groupFrom = side == 0 ? 3 : 2, groupTo = side == 0 ? 6 : 5;
+            int groupFrom = side == 0 ? GroupFrom : FaceFrom, groupTo = side == 0 ? GroupTo : FaceTo;
             for (int row = 0; row < order.Length; row++)
             {
                 Drawing.Spot s = order[row];
@@ -280,7 +280,7 @@ public static class ControllersView
                     // A grouped label gets only a short tick to the bracket. The bracket carries
                     // the line to the pad.
                     float x = side == 0 ? leftEnd - 6f : rightEnd + 6f;
-                    all.Add(Line("spot " + s + " tick", end, midY, x, midY, litSpot ? m.Accent : (uint)LineGrey, litSpot ? 2.5f : 1.5f));
+                    all.Add(Line("spot " + s + " tick", end, midY, x, midY, litSpot ? m.Accent : LineGrey, litSpot ? 2.5f : 1.5f));
                     continue;
                 }
                 var (ax, ay) = Anchor(s);
@@ -288,9 +288,9 @@ public static class ControllersView
                 // The line runs level for at most 26 and then turns toward the point. Min and Max
                 // keep the bend from passing the point.
                 float elbow = side == 0 ? Math.Min(end + 26f, pox) : Math.Max(end - 26f, pox);
-                all.Add(Line("spot " + s + " line a", end, midY, elbow, midY, litSpot ? m.Accent : (uint)LineGrey, litSpot ? 2.5f : 1.5f));
-                all.Add(Line("spot " + s + " line b", elbow, midY, pox, poy, litSpot ? m.Accent : (uint)LineGrey, litSpot ? 2.5f : 1.5f));
-                all.Add(Dot("spot " + s + " end", pox, poy, litSpot ? m.Accent : (uint)LineGrey));
+                all.Add(Line("spot " + s + " line a", end, midY, elbow, midY, litSpot ? m.Accent : LineGrey, litSpot ? 2.5f : 1.5f));
+                all.Add(Line("spot " + s + " line b", elbow, midY, pox, poy, litSpot ? m.Accent : LineGrey, litSpot ? 2.5f : 1.5f));
+                all.Add(Dot("spot " + s + " end", pox, poy, litSpot ? m.Accent : LineGrey));
             }
 
             // One bracket joins the grouped labels and leads to their cluster on the pad.
@@ -299,7 +299,7 @@ public static class ControllersView
             bool inLight = false;
             // The whole bracket lights when any label in its group is lit or hovered.
             for (int row = groupFrom; row <= groupTo; row++) inLight |= m.Lit == order[row] || m.Hover == "spot " + order[row];
-            uint groupColour = inLight ? m.Accent : (uint)LineGrey;
+            uint groupColour = inLight ? m.Accent : LineGrey;
             all.Add(Line("group " + side + " bracket", bracketX, bracketTop, bracketX, bracketBottom, groupColour, inLight ? 2.5f : 1.5f));
             var (gx, gy) = GroupAnchor(side == 0);
             var (gpx, gpy) = ToScreen(gx, gy);
@@ -312,13 +312,13 @@ public static class ControllersView
         foreach (Drawing.Spot spot in new[] { Drawing.Spot.Back, Drawing.Spot.Start })
         {
             bool left = spot == Drawing.Spot.Back;
-            var (sx2, sy2) = Drawing.Middle(spot);
+            var (sx, sy) = Drawing.Middle(spot);
             // The line starts 5 picture units below the part's middle.
-            var (px, py) = ToScreen(sx2, sy2 - 5);
+            var (px, py) = ToScreen(sx, sy - 5);
             float lineY = cy + h / 2 + 4;
             bool litSpot = m.Lit == spot || m.Hover == "spot " + spot;
-            all.Add(Line("spot " + spot + " line", px, py, px, lineY + LabelH / 2 - 2, litSpot ? m.Accent : (uint)LineGrey, litSpot ? 2.5f : 1.5f));
-            all.Add(Dot("spot " + spot + " end", px, py, litSpot ? m.Accent : (uint)LineGrey));
+            all.Add(Line("spot " + spot + " line", px, py, px, lineY + LabelH / 2 - 2, litSpot ? m.Accent : LineGrey, litSpot ? 2.5f : 1.5f));
+            all.Add(Dot("spot " + spot + " end", px, py, litSpot ? m.Accent : LineGrey));
             // nameFirst keeps the name first on both labels. Back reads leftward from its line and
             // Start rightward.
             Row(m, all, spot, left, left ? px - 8 : px + 8, lineY + LabelH / 2, true);
@@ -436,7 +436,7 @@ public static class ControllersView
         float y = top + 52f;
         // Two columns of 480 with a gap of 16 fill the width: the second ends at 22 + 496 + 480 =
         // 998, one margin from 1020.
-        const float ew = 480, gap = 16f;
+        const float columnW = 480, gap = 16f;
         float bottom = y + half * (RowH - 2f);
 
         // This covers everything from the question down to the bottom of the view, and is marked
@@ -447,23 +447,23 @@ public static class ControllersView
         for (int i = 0; i < count; i++)
         {
             int col = i / half, row = i % half;
-            float x = M + col * (ew + gap);
+            float x = M + col * (columnW + gap);
             float iy = y + row * (RowH - 2f);
             string key = "choice " + i;
             bool chosen = i == m.ChoiceNow;
             bool lit = m.Hover == key;
-            all.Add(Band(key + " band", x, iy + 2f, ew, 38f, lit ? 0x2A3138u : 0u, lit ? 0.95f : 0.3f));
+            all.Add(Band(key + " band", x, iy + 2f, columnW, 38f, lit ? 0x2A3138u : 0u, lit ? 0.95f : 0.3f));
             if (chosen)
             {
                 all.Add(Band(key + " bar", x, iy + 2f, 4f, 38f, m.Accent));
             }
             // The name takes 62% of the row. The note is right-aligned in the rest, less 14.
-            all.Add(Text(key + " text", x + 16f, iy + 21f - 12f, ew * 0.62f, 42f, 22f,
+            all.Add(Text(key + " text", x + 16f, iy + 21f - 12f, columnW * 0.62f, 42f, 22f,
                 "<color=" + Hex(chosen ? m.Accent : (lit ? White : 0xD5DADF)) + ">" + m.Choices[i] + "</color>"));
             string note = m.ChoiceNotes != null && i < m.ChoiceNotes.Length ? m.ChoiceNotes[i] : "";
-            all.Add(Text(key + " note", x + ew * 0.62f, iy + 21f - 11f, ew * 0.38f - 14f, 42f, 19f,
+            all.Add(Text(key + " note", x + columnW * 0.62f, iy + 21f - 11f, columnW * 0.38f - 14f, 42f, 19f,
                 "<color=" + Hex(Grey) + ">" + note + "</color>", Align.Right));
-            all.Add(Hit(key, x, iy + 2f, ew, 38f));
+            all.Add(Hit(key, x, iy + 2f, columnW, 38f));
         }
         return bottom;
     }

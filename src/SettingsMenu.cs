@@ -14,7 +14,7 @@ static class SettingsMenu
     /// the game's own ids and leaves the rest to the game, so these numbers must not be shared with
     /// any other setting on the tab.
     /// </summary>
-    private const eCellSettingID Gap2 = (eCellSettingID)98206;       // a gap before giants and hybrids, as between the big groups
+    private const eCellSettingID Gap = (eCellSettingID)98206;        // a gap before giants and hybrids, as between the big groups
     private const eCellSettingID Giants = (eCellSettingID)98207;     // a heading the three switches below are grouped under
     private const eCellSettingID AnySide = (eCellSettingID)98208;
     private const eCellSettingID Finds = (eCellSettingID)98209;
@@ -30,7 +30,7 @@ static class SettingsMenu
         // The gap's title is empty but not null, so it is still claimed as one of this mod's ids.
         return id switch
         {
-            Gap2 => "",
+            Gap => "",
             Giants => "Giants and Hybrids on a Controller",
             AnySide => "Melee always back damage",
             Finds => "Charged hit always breaks body parts",
@@ -124,7 +124,7 @@ static class SettingsMenu
 
                 // The gap is added only when something comes before it, so a tab with nothing else
                 // doesn't start with a blank.
-                if (settingsData.Count > 0) Add(settingsData, Gap2, SmallHeader, "");
+                if (settingsData.Count > 0) Add(settingsData, Gap, SmallHeader, "");
                 Add(settingsData, Giants, Header, Title(Giants)!);
                 Add(settingsData, AnySide, Switch, Title(AnySide)!);
                 Add(settingsData, Finds, Switch, Title(Finds)!);
