@@ -115,10 +115,10 @@ public static class Drawing
                         float mx = cx + dx * 35 * 0.5f, my = cy + dy * 35 * 0.5f;
                         // An arm is 8.5 px half size along its direction and 9 across it. The box
                         // drawn is 1 px smaller on each side, with corners rounded by 2.
-                        float half = dx != 0 ? 8.5f : 9;   // half size across x, then y
-                        float hx   = dy != 0 ? 8.5f : 9;
-                        r.Fill(mx - half, my - hx, mx + half, my + hx,
-                            (px, py) => Sd.Box(px, py, mx, my, half - 1, hx - 1, 2), Lit);
+                        float hx = dx != 0 ? 8.5f : 9;   // half size across x, then y
+                        float hy = dy != 0 ? 8.5f : 9;
+                        r.Fill(mx - hx, my - hy, mx + hx, my + hy,
+                            (px, py) => Sd.Box(px, py, mx, my, hx - 1, hy - 1, 2), Lit);
                     }
                 }
                 if (icon == Icon.DAll)
@@ -150,11 +150,11 @@ public static class Drawing
                 // click marked where it happens.
                 bool left = icon == Icon.LStick || icon == Icon.L3;
                 bool click = icon == Icon.L3 || icon == Icon.R3;
-                foreach (bool stick in new[] { true, false })
+                foreach (bool leftStick in new[] { true, false })
                 {
                     // The first pass is the left stick, 15 px left of centre.
-                    float x = cx + (stick ? -15 : 15);
-                    bool on = stick == left;
+                    float x = cx + (leftStick ? -15 : 15);
+                    bool on = leftStick == left;
                     Mark(r, x - 13, cy - 13, x + 13, cy + 13, (px, py) => Sd.Circle(px, py, x, cy, 13), on);
                     // A dark dot on the pressed stick shows the click.
                     if (on && click) r.Fill(x - 6, cy - 6, x + 6, cy + 6, (px, py) => Sd.Circle(px, py, x, cy, 5),
@@ -235,9 +235,9 @@ public static class Drawing
     static readonly Rgba WellFill = Rgba.Hex(0x14171B);
     static readonly Rgba Dimple = Rgba.Hex(0x2A3038);
     /// <summary>
-    /// For example, cc(Well) = 44 px.
+    /// For example, Px(Well) = 44 px.
     /// </summary>
-    internal static float cc(float u) => u * PadScale;   // print units to image px
+    internal static float Px(float u) => u * PadScale;   // print units to image px
 
     // Centres of the parts, in print units.
     static readonly (float x, float y) LStickAt = (-74, 39);
@@ -258,7 +258,7 @@ public static class Drawing
         // These equal PadW and PadH times PadScale (340 × 2 and 240 × 2), so change them together.
         int w = 680, h = 480;
         var r = new Raster(w, h);
-        float f = cc(1);
+        float f = Px(1);
         float X(float u) => w * 0.5f + u * f;
         float Y(float v) => h * 0.5f - v * f;
 
@@ -309,15 +309,15 @@ public static class Drawing
         {
             float cx = X(sx), cy = Y(sy);
             // Each box is 2 px larger than its circle, so the rim lies inside the filled area.
-            r.Fill(cx - cc(Well) - 2, cy - cc(Well) - 2, cx + cc(Well) + 2, cy + cc(Well) + 2,
-                (px, py) => Sd.Circle(px, py, cx, cy, cc(Well)), WellFill);
-            r.Fill(cx - cc(Cap) - 2, cy - cc(Cap) - 2, cx + cc(Cap) + 2, cy + cc(Cap) + 2,
-                (px, py) => Sd.Circle(px, py, cx, cy, cc(Cap)), PartFill);
-            r.Fill(cx - cc(Cap) - 2, cy - cc(Cap) - 2, cx + cc(Cap) + 2, cy + cc(Cap) + 2,
-                (px, py) => Sd.Edge(Sd.Circle(px, py, cx, cy, cc(Cap)) + 1.75f, 3.5f), PartEdge);
-            // A ring of radius cc(8) = 16 px on the cap.
-            r.Fill(cx - cc(9) - 2, cy - cc(9) - 2, cx + cc(9) + 2, cy + cc(9) + 2,
-                (px, py) => Sd.Edge(Sd.Circle(px, py, cx, cy, cc(8)), 2.5f), Dimple);
+            r.Fill(cx - Px(Well) - 2, cy - Px(Well) - 2, cx + Px(Well) + 2, cy + Px(Well) + 2,
+                (px, py) => Sd.Circle(px, py, cx, cy, Px(Well)), WellFill);
+            r.Fill(cx - Px(Cap) - 2, cy - Px(Cap) - 2, cx + Px(Cap) + 2, cy + Px(Cap) + 2,
+                (px, py) => Sd.Circle(px, py, cx, cy, Px(Cap)), PartFill);
+            r.Fill(cx - Px(Cap) - 2, cy - Px(Cap) - 2, cx + Px(Cap) + 2, cy + Px(Cap) + 2,
+                (px, py) => Sd.Edge(Sd.Circle(px, py, cx, cy, Px(Cap)) + 1.75f, 3.5f), PartEdge);
+            // A ring of radius Px(8) = 16 px on the cap.
+            r.Fill(cx - Px(9) - 2, cy - Px(9) - 2, cx + Px(9) + 2, cy + Px(9) + 2,
+                (px, py) => Sd.Edge(Sd.Circle(px, py, cx, cy, Px(8)), 2.5f), Dimple);
         }
 
         // The centre panel's edge, like the solids'.
@@ -328,7 +328,7 @@ public static class Drawing
         // centred in it.
         {
             float cx = X(DPadAt.x), cy = Y(DPadAt.y);
-            float arm = cc(ArmLen), half = cc(ArmHalf), dish = cc(Dish);
+            float arm = Px(ArmLen), half = Px(ArmHalf), dish = Px(Dish);
             r.Fill(cx - dish - 2, cy - dish - 2, cx + dish + 2, cy + dish + 2,
                 (px, py) => Sd.Circle(px, py, cx, cy, dish), WellFill);
             r.Fill(cx - arm - 2, cy - arm - 2, cx + arm + 2, cy + arm + 2,
@@ -337,7 +337,7 @@ public static class Drawing
                 (px, py) => Sd.Edge(Plus(px, py, cx, cy, arm, half) + 1.75f, 3.5f), PartEdge);
             // A disc of radius 7 px inside a box of 14 px half size.
             r.Fill(cx - half, cy - half, cx + half, cy + half,
-                (px, py) => Sd.Circle(px, py, cx, cy, cc(3.5f)), Dimple);
+                (px, py) => Sd.Circle(px, py, cx, cy, Px(3.5f)), Dimple);
         }
 
         // Drawn after the body so they sit on it. The D-pad directions get no solid here; the plus
@@ -350,8 +350,8 @@ public static class Drawing
         {
             float cx = X(HomeAt.x), cy = Y(HomeAt.y);
             // A ring of radius 21 px. Home has no Spot, so Box, Part and PartAlone never reach it.
-            r.Fill(cx - cc(13), cy - cc(13), cx + cc(13), cy + cc(13),
-                (px, py) => Sd.Edge(Sd.Circle(px, py, cx, cy, cc(10.5f)), 3.5f), BodyEdge);
+            r.Fill(cx - Px(13), cy - Px(13), cx + Px(13), cy + Px(13),
+                (px, py) => Sd.Edge(Sd.Circle(px, py, cx, cy, Px(10.5f)), 3.5f), BodyEdge);
         }
 
         return r;
@@ -397,7 +397,7 @@ public static class Drawing
             case Spot.Start:  return (StartAt.x - 10, StartAt.y - 8, StartAt.x + 10, StartAt.y + 8);
             case Spot.South: case Spot.East: case Spot.West: case Spot.North:
                 var (x, y) = Middle(s);
-                return (x - 9 - 2f, y - 9 - 2f, x + 9 + 2f, y + 9 + 2f);
+                return (x - FaceR - 2f, y - FaceR - 2f, x + FaceR + 2f, y + FaceR + 2f);
             // Reached by the four D-pad spots: their Middle, plus a margin of 11 each way.
             default:
                 (x, y) = Middle(s);
@@ -479,7 +479,7 @@ public static class Drawing
                 // and 7 across, with corners rounded by 3. Any value not matched above is drawn as
                 // DRight.
                 return Sd.Box(x, y, DPadAt.x + dx * arm, DPadAt.y + dy * arm,
-                              dx != 0 ? half : 7f, dy != 0 ? half : 7f, 3);
+                              dx != 0 ? half : ArmHalf, dy != 0 ? half : ArmHalf, 3);
             }
         }
     }
@@ -492,12 +492,12 @@ public static class Drawing
     // The slanted side of the centre panel, as a signed distance.
     static float PanelSide(float x, float y)
     {
-        float dy = -11.5f, dx = -34f;
-        float length = MathF.Sqrt(dy * dy + dx * dx);
+        float dx = PanelBottomX - PanelTopX, dy = PanelBottom - TopY;
+        float length = MathF.Sqrt(dx * dx + dy * dy);
         // Signed distance to the line through (PanelTopX, TopY) = (40, 89), positive toward larger
         // |x|. Dividing the normal (34, -11.5) by its length, about 35.9, keeps the value a true
         // distance. Abs makes both sides slant alike.
-        return ((MathF.Abs(x) - PanelTopX) * -dx + (y - TopY) * dy) / length;
+        return ((MathF.Abs(x) - PanelTopX) * -dy + (y - TopY) * dx) / length;
     }
 
     static float Panel(float x, float y)

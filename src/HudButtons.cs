@@ -222,7 +222,7 @@ internal sealed partial class Marks
         }
     }
 
-    // ===== the tags =====
+    // ===== the marks =====
 
     /// <summary>Shows, places and updates this player's marks, at most ten times a second, while
     /// the pad is in use and the HUD is ready; hides them otherwise.</summary>
@@ -235,8 +235,8 @@ internal sealed partial class Marks
             Player.PlayerAgent agent = players.AgentOf(_n);
             // Player 1's marks show only when the pad was used last, unless more than one
             // player plays.
-            bool one = dev != null && (_n != 1 || players.Numbers.Count > 1 || Reads.PadUsedLast());
-            if (!Settings.HudButtonsOf(_n) || !Buttons.Wanted || !one || agent == null || !Ready())
+            bool padShows = dev != null && (_n != 1 || players.Numbers.Count > 1 || Reads.PadUsedLast());
+            if (!Settings.HudButtonsOf(_n) || !Buttons.Wanted || !padShows || agent == null || !Ready())
             {
                 Hide();
                 return;
@@ -349,8 +349,8 @@ internal sealed partial class Marks
         m.Icon.sprite = Sprites.Icon(Sprites.IconOf(c));
         m.Icon.color = colour;
         // An icon size of 23 gives a scale of 0.575.
-        float cut = icon / 40f;
-        m.Icon.transform.localScale = new Vector3(cut, cut, 1f);
+        float scale = icon / Sprites.IconSize;
+        m.Icon.transform.localScale = new Vector3(scale, scale, 1f);
         // Centred half its size to the right, so its left edge sits at the root's origin.
         m.Icon.transform.localPosition = new Vector3(icon * 0.5f, 0f, 0f);
         m.Text.text = want;
@@ -419,14 +419,14 @@ internal sealed partial class Marks
             float w;
             // The estimate strips markup tags so they do not count toward the width.
             try { w = name.preferredWidth; } catch { w = Plain(word).Length * name.fontSize * 0.6f; }
-            RectTransform payload = name.rectTransform;
+            RectTransform rect = name.rectTransform;
             // The rect's right edge: position 100, pivot 0.5 and width 200 give 200. The next line
             // gives its top edge in the same way.
-            float right = payload.localPosition.x + (1f - payload.pivot.x) * payload.sizeDelta.x;
-            float midHeight = payload.localPosition.y + (1f - payload.pivot.y) * payload.sizeDelta.y;
+            float right = rect.localPosition.x + (1f - rect.pivot.x) * rect.sizeDelta.x;
+            float top = rect.localPosition.y + (1f - rect.pivot.y) * rect.sizeDelta.y;
             // The name is taken to end at the rect's right edge, so it starts at right - w. The
             // mark ends Gap before that, at the rect's vertical middle.
-            Put(m, right - w - Gap, midHeight - payload.sizeDelta.y * 0.5f);
+            Put(m, right - w - Gap, top - rect.sizeDelta.y * 0.5f);
         }
         Show(m, true);
     }
@@ -511,7 +511,6 @@ internal sealed partial class Marks
             return;
         }
 
-        Transform parent = names.transform.parent;
         // how far the list reaches below its origin: the lowest of the active objectives, and
         // the items list under its header where that shows.
         float bottom = 0f;
@@ -540,7 +539,7 @@ internal sealed partial class Marks
         catch (Exception) { }
         float right = list.localPosition.x;
         // E.g. list y 100 and bottom -70 give 100 - 70 - 12 - 8.5 = 9.5.
-        float mid = list.localPosition.y + bottom - RestBelow - 17f * 0.5f;
+        float mid = list.localPosition.y + bottom - RestBelow - RestSize * 0.5f;
         _restAt = mid;
         for (int i = 0; i < Rest.Length; i++)
         {

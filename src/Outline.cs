@@ -85,13 +85,13 @@ public sealed class Outline
     // sent to the right.
     public float Distance(float x, float y)
     {
-        float out_ = MathF.Max(MathF.Max(_x0 - x, x - _x1), 0);
-        float out2 = MathF.Max(MathF.Max(_y0 - y, y - _y1), 0);
+        float outX = MathF.Max(MathF.Max(_x0 - x, x - _x1), 0);
+        float outY = MathF.Max(MathF.Max(_y0 - y, y - _y1), 0);
 
         // Beyond Far on either axis the distance to the box is returned, which is never more than
         // the true distance to the edges.
-        if (out_ > Far || out2 > Far)
-            return MathF.Sqrt(out_ * out_ + out2 * out2);
+        if (outX > Far || outY > Far)
+            return MathF.Sqrt(outX * outX + outY * outY);
 
         float best = float.MaxValue;
         bool inside = false;

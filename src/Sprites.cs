@@ -76,7 +76,7 @@ static class Sprites
         if (IconSprites.TryGetValue((int)i, out var s) && !Gone(s)) return s;
         var (x, y) = Drawing.Cell(i);
         // the sheet starts at the top; Unity's textures start at the bottom
-        s = Make(_icons, new Rect(x, _icons.height - y - 64, 64, 64), 64f / IconUnits);
+        s = Make(_icons, new Rect(x, _icons.height - y - Drawing.IconPx, Drawing.IconPx, Drawing.IconPx), Drawing.IconPx / IconUnits);
         IconSprites[(int)i] = s;
         return s;
     }
@@ -84,7 +84,7 @@ static class Sprites
     public static Sprite Pad()
     {
         Ready();
-        if (Gone(_padSprite)) _padSprite = Make(_pad, new Rect(0, 0, _pad.width, _pad.height), 2f);
+        if (Gone(_padSprite)) _padSprite = Make(_pad, new Rect(0, 0, _pad.width, _pad.height), Drawing.PadScale);
         return _padSprite;
     }
 
@@ -95,7 +95,7 @@ static class Sprites
         // A part is reused only while both its texture and its sprite still exist.
         if (Parts.TryGetValue((int)s, out var p) && !Gone(p.t) && !Gone(p.s)) return p.s;
         var t = Texture(Drawing.PartAlone(s), "part " + s);
-        var sp = Make(t, new Rect(0, 0, t.width, t.height), 2f);
+        var sp = Make(t, new Rect(0, 0, t.width, t.height), Drawing.PadScale);
         Parts[(int)s] = (t, sp);
         return sp;
     }
