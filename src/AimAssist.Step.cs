@@ -40,9 +40,9 @@ internal static partial class AimAssist
 
         ItemEquippable item = owner.Inventory != null ? owner.Inventory.WieldedItem : null;
         nint itemAt = item != null ? item.Pointer : IntPtr.Zero;
-        if (itemAt != s.Item)
+        if (itemAt != s.ItemAt)
         {
-            s.Item = itemAt;
+            s.ItemAt = itemAt;
             Rest(s);
         }
         s.Gun = item != null && item.TryCast<Gear.BulletWeapon>() != null;

@@ -325,12 +325,12 @@ internal static partial class AimAssist
                 // Head and weak spots count at half their angle, so a head 10 degrees off scores 5
                 // and beats an arm 6 degrees off.
                 what = "weak spot";
-                weight = 0.5f;
+                weight = HeadFavour;
             }
             else if (limb.Pointer == headAt)
             {
                 what = "head";
-                weight = 0.5f;
+                weight = HeadFavour;
             }
             else
             {
@@ -421,7 +421,7 @@ internal static partial class AimAssist
         public float PitchBefore; // what the camera is doing before the game's own Update, so how far it turned can be read after
         public float PickAt;
         public float SnapUntil;
-        public nint Item;
+        public nint ItemAt;
         public bool Gun;
         public bool Shotgun;
         public Gear.MeleeWeaponFirstPerson Melee;

@@ -1,7 +1,5 @@
 using System;
 using BepInEx.Configuration;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes;
 using InControl;
 
 namespace PadAssist
@@ -659,9 +657,9 @@ namespace PadAssist
             // Tick runs once a frame for a device. The native pointer is compared, so another
             // wrapper of the same device does not tick twice. A different device in the same frame
             // ticks again.
-            if (st.Frame == frame && st.Pad == ((Il2CppObjectBase) pad).Pointer) return;
+            if (st.Frame == frame && st.Pad == pad.Pointer) return;
             st.Frame = frame;
-            st.Pad = ((Il2CppObjectBase) pad).Pointer;
+            st.Pad = pad.Pointer;
 
             var agent = Players.Now.AgentOf(n) ?? Player.PlayerManager.GetLocalPlayerAgent();
             // With no agent or inventory, the hand counts as empty.

@@ -1,4 +1,3 @@
-using Il2CppInterop.Runtime.InteropTypes;
 using InControl;
 using UnityEngine;
 
@@ -32,10 +31,10 @@ public static partial class Comms
         }
 
         int frame = Time.frameCount;
-        if (st.Frame == frame && st.Pad == ((Il2CppObjectBase)pad).Pointer)
+        if (st.Frame == frame && st.Pad == pad.Pointer)
             return;
         st.Frame = frame;
-        st.Pad = ((Il2CppObjectBase)pad).Pointer;
+        st.Pad = pad.Pointer;
 
         // Edges against the frame before.
         bool back = Down(pad, Buttons.Of(n, Buttons.Act.Comms)), a = Down(pad, InputControlType.Action1),

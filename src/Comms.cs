@@ -151,8 +151,7 @@ public static partial class Comms
             // A line, or something whose node is not readable: the game's own path opens what it is, says it and ends the menu.
             menu.MoveNext(line);
             // Post-increment, so picks 0 to 11 are logged.
-            var k = st.Picks++;
-            if (k < 12)
+            if (st.Picks++ < 12)
                 Plugin.L.LogInfo($"comms: player {n} picked line {line + 1} '{text}': said or done by the game (the menu {(menu.m_active ? "still open" : "closed")})");
             return;
         }
@@ -177,11 +176,8 @@ public static partial class Comms
                 st.Noted = true;
             }
 
-            {
-                var k = st.Picks++;
-                if (k < 12)
-                    Plugin.L.LogInfo($"comms: player {n} picked line {line + 1} '{text}': a category with nothing to show now, the menu left as it was");
-            }
+            if (st.Picks++ < 12)
+                Plugin.L.LogInfo($"comms: player {n} picked line {line + 1} '{text}': a category with nothing to show now, the menu left as it was");
             return;
         }
 
@@ -191,11 +187,8 @@ public static partial class Comms
         // controller was read from mm and is non-null here, so mm is too.
         mm!.PlayConfirmSound();
         menu.SetTitleTextFromCategory(node);
-        {
-            var k = st.Picks++;
-            if (k < 12)
-                Plugin.L.LogInfo($"comms: player {n} picked line {line + 1} '{text}': a category, its lines: {Lines(menu)}");
-        }
+        if (st.Picks++ < 12)
+            Plugin.L.LogInfo($"comms: player {n} picked line {line + 1} '{text}': a category, its lines: {Lines(menu)}");
     }
 
     /// <summary>B: the categories climbed back up, and out of the first lines the menu closes.</summary>
@@ -207,11 +200,8 @@ public static partial class Comms
         if (st.Path.Count == 0 || controller == null)
         {
             menu.SetActive(false);
-            {
-                var k = st.Picks++;
-                if (k < 12)
-                    Plugin.L.LogInfo($"comms: player {n} went back at the first lines: the menu closed");
-            }
+            if (st.Picks++ < 12)
+                Plugin.L.LogInfo($"comms: player {n} went back at the first lines: the menu closed");
             return;
         }
 
@@ -226,11 +216,8 @@ public static partial class Comms
         // localized title. This also overwrites a "nothing there" note.
         Title(menu, st);
         mm!.PlayHighlightSound();
-        {
-            var k = st.Picks++;
-            if (k < 12)
-                Plugin.L.LogInfo($"comms: player {n} went a step back, the lines: {Lines(menu)}");
-        }
+        if (st.Picks++ < 12)
+            Plugin.L.LogInfo($"comms: player {n} went a step back, the lines: {Lines(menu)}");
     }
 
     /// <summary>

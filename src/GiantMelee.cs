@@ -37,9 +37,9 @@ internal static class GiantMelee
     {
         try
         {
-            var n = e.EnemyData != null ? e.EnemyData.name : null;
+            var name = e.EnemyData != null ? e.EnemyData.name : null;
             // Any failure reading the enemy's data counts as not a giant.
-            return n != null && (n.StartsWith("Striker_Big") || n.StartsWith("Shooter_Big_RapidFire") || n.StartsWith("Shooter_Big_Infection"));
+            return name != null && (name.StartsWith("Striker_Big") || name.StartsWith("Shooter_Big_RapidFire") || name.StartsWith("Shooter_Big_Infection"));
         }
         catch { return false; }
     }
@@ -151,11 +151,11 @@ internal static class GiantMelee
                 if (!_passing && (finds || near) && !Breakable(enemy, __instance))
                 {
                     // The distance only caps a redirect when any part is not to be found.
-                    var far = finds ? float.MaxValue : Settings.GiantsMeleeNearReach;
-                    var limb = Nearest(enemy, position, far, out var at, out var away);
+                    var reach = finds ? float.MaxValue : Settings.GiantsMeleeNearReach;
+                    var limb = Nearest(enemy, position, reach, out var at, out var distance);
                     if (limb != null)
                     {
-                        Plugin.L.LogInfo($"giant melee: a hit on {enemy.name}'s {__instance.name} (it can't break) passed on to its {limb.name}, {away:0.00} m away ({(finds ? "finds a part" : "near miss")})");
+                        Plugin.L.LogInfo($"giant melee: a hit on {enemy.name}'s {__instance.name} (it can't break) passed on to its {limb.name}, {distance:0.00} m away ({(finds ? "finds a part" : "near miss")})");
                         // Set before the call, so even if the passed-on hit throws, the original
                         // is still skipped.
                         _passing = answered = true;

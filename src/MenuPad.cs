@@ -83,18 +83,18 @@ public static class MenuPad
             float scale = canvas!.CanvasScale > 0 ? canvas.CanvasScale : 1;
             Vector3 eye = camera!.transform.position;
             Vector3 ahead = camera.transform.forward; // which way the lens points, to measure the depth along
-            float asked = Vector3.Dot(world - eye, ahead);
+            float pointDepth = Vector3.Dot(world - eye, ahead);
             // The cursor's depth is measured on its position times the scale, which matches the
             // division by the scale below.
-            float held = Vector3.Dot(parent.position * scale - eye, ahead);
+            float cursorDepth = Vector3.Dot(parent.position * scale - eye, ahead);
             // A depth near zero means the point lies on the eye's plane; the world point is then
             // used unscaled and unprojected.
-            if (Mathf.Abs(asked) > 0.001f && Mathf.Abs(held) > 0.001f)
+            if (Mathf.Abs(pointDepth) > 0.001f && Mathf.Abs(cursorDepth) > 0.001f)
             {
-                // The point slides along the ray from the eye to the cursor's depth. With held 10
-                // and asked 20 it lands halfway between the eye and the point, then is divided
-                // back by the scale.
-                world = (eye + (world - eye) * (held / asked)) / scale;
+                // The point slides along the ray from the eye to the cursor's depth. With a cursor
+                // depth of 10 and a point depth of 20 it lands halfway between the eye and the
+                // point, then is divided back by the scale.
+                world = (eye + (world - eye) * (cursorDepth / pointDepth)) / scale;
             }
         }
 
@@ -133,10 +133,10 @@ public static class MenuPad
         _frame = Time.frameCount;
         // In an expedition the ledger decides whether the menu is open; outside one, only
         // start-menu focus counts.
-        var state = GameStateManager.IsInExpedition ? Players.Now.MenuOpen : FocusStateManager.CurrentState == eFocusState.StartMenu;
+        var open = GameStateManager.IsInExpedition ? Players.Now.MenuOpen : FocusStateManager.CurrentState == eFocusState.StartMenu;
         // The held direction and any test key are dropped, so a press made while the menu was
         // closed or stepped elsewhere does not fire later.
-        if (!state || Players.Now.StepsPage(page))
+        if (!open || Players.Now.StepsPage(page))
         {
             _heldDir = 0;
             _testKey = null;
@@ -160,24 +160,24 @@ public static class MenuPad
             back = pad.Action2.WasPressed; // B
 
             // A direction: on the first press, again after 0.35 s held, and then every 0.11 s
-            int now = pad.DPadUp.IsPressed ? 1 : pad.DPadDown.IsPressed ? 2 : pad.DPadLeft.IsPressed ? 3 : pad.DPadRight.IsPressed ? 4 : 0;
+            int pressed = pad.DPadUp.IsPressed ? 1 : pad.DPadDown.IsPressed ? 2 : pad.DPadLeft.IsPressed ? 3 : pad.DPadRight.IsPressed ? 4 : 0;
             float when = Time.unscaledTime;
-            if (now == 0)
+            if (pressed == 0)
             {
                 _heldDir = 0;
             }
-            else if (now != _heldDir)
+            else if (pressed != _heldDir)
             {
-                _heldDir = now;
+                _heldDir = pressed;
                 // Pressed at 5.00 s and held, the cursor steps at 5.00, 5.35, 5.46, 5.57 and so
                 // on.
                 _repeatAt = when + 0.35f;
-                dir = now;
+                dir = pressed;
             }
             else if (when >= _repeatAt)
             {
                 _repeatAt = when + 0.11f;
-                dir = now;
+                dir = pressed;
             }
         }
 
@@ -324,10 +324,10 @@ public static class MenuPad
             return false;
         }
 
-        var along = hit.collider.transform;
+        var struck = hit.collider.transform;
         // A hit counts whether the collider sits under the item or the item sits under the
         // collider.
-        return along.IsChildOf(it.transform) || it.transform.IsChildOf(along);
+        return struck.IsChildOf(it.transform) || it.transform.IsChildOf(struck);
     }
 
     /// <summary>
@@ -411,8 +411,8 @@ public static class MenuPad
     /// </summary>
     private static void Beside(CM_PageBase page)
     {
-        var holds = page.m_clickAnywhereListeners;
-        if (holds == null || holds.Count == 0)
+        var listeners = page.m_clickAnywhereListeners;
+        if (listeners == null || listeners.Count == 0)
         {
             _last = "B: nothing open";
             return;
@@ -421,11 +421,11 @@ public static class MenuPad
         // A listener may leave the list when told, so they are told from a copy.
         List<iCellMenuCursorInputAnywhereItem> told = [];
         // Null listeners are left out of the copy.
-        for (var i = 0; i < holds.Count; i++)
+        for (var i = 0; i < listeners.Count; i++)
         {
-            if (holds[i] != null)
+            if (listeners[i] != null)
             {
-                told.Add(holds[i]);
+                told.Add(listeners[i]);
             }
         }
 
@@ -433,9 +433,9 @@ public static class MenuPad
         var choosable = new Il2CppSystem.Collections.Generic.List<iCellMenuCursorItem>();
         // Listeners take the page as the input handler interface.
         var handler = page.Cast<iCellMenuInputHandler>();
-        foreach (var wants in told)
+        foreach (var listener in told)
         {
-            wants.OnBtnPressAnywhere(handler, choosable);
+            listener.OnBtnPressAnywhere(handler, choosable);
         }
 
         _last = $"B: a click beside told {told.Count} listener(s)";
@@ -458,15 +458,15 @@ public static class MenuPad
             return "no menu page";
         }
 
-        List<string> stands = [];
-        Il2CppSystem.Collections.Generic.List<iCellMenuCursorItem>? lying = page.m_currentHoverItems;
-        for (var i = 0; lying != null && i < lying.Count; i++)
+        List<string> labels = [];
+        Il2CppSystem.Collections.Generic.List<iCellMenuCursorItem>? hovers = page.m_currentHoverItems;
+        for (var i = 0; hovers != null && i < hovers.Count; i++)
         {
-            CM_Item? hovered = lying[i]?.TryCast<CM_Item>();
+            CM_Item? hovered = hovers[i]?.TryCast<CM_Item>();
             if (hovered != null)
             {
                 // Label always returns a string.
-                stands.Add(Label(hovered)!);
+                labels.Add(Label(hovered)!);
             }
         }
 
@@ -474,14 +474,14 @@ public static class MenuPad
         string where = "";
         if (page.m_cursor != null && Canvas(page) != null)
         {
-            List<(CM_Item, Vector2)> canReach = Buttons(page);
+            List<(CM_Item, Vector2)> buttons = Buttons(page);
             List<string> said = [];
-            foreach ((CM_Item thing, Vector2 ptn) in canReach)
+            foreach ((CM_Item item, Vector2 place) in buttons)
             {
-                said.Add($"{Label(thing)} at ({ptn.x:0}, {ptn.y:0})");
+                said.Add($"{Label(item)} at ({place.x:0}, {place.y:0})");
             }
 
-            where = $"; its {canReach.Count} buttons: {string.Join(", ", said)}";
+            where = $"; its {buttons.Count} buttons: {string.Join(", ", said)}";
         }
 
         // What a player presses, read from the game's current gamepad bindings.
@@ -492,7 +492,7 @@ public static class MenuPad
         return $"page {layer!.m_currentPageEnum} ({page.GetIl2CppType().Name}), focus {FocusStateManager.CurrentState}, cursor at ({spot.x:0}, {spot.y:0}), " +
                $"the game's pad: click {Bound(InputAction.CM_ButtonClick)}, other click {Bound(InputAction.CM_ButtonOtherClick)}, exit {Bound(InputAction.CM_BtnExit)}, " +
                $"move {Bound(InputAction.MoveNorth)}/{Bound(InputAction.MoveEast)}; " +
-               $"held on {(_target != null! && _target != null ? _target!.name : "nothing")}, hovers {(stands.Count == 0 ? "nothing" : string.Join(", ", stands))}; " +
+               $"held on {(_target != null ? _target!.name : "nothing")}, hovers {(labels.Count == 0 ? "nothing" : string.Join(", ", labels))}; " +
                $"last: {_last}{where}";
     }
 
