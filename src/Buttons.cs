@@ -663,10 +663,10 @@ namespace PadAssist
 
             var agent = Players.Now.AgentOf(n) ?? Player.PlayerManager.GetLocalPlayerAgent();
             // With no agent or inventory, the hand counts as empty.
-            var held = (Player.InventorySlot) (byte) (agent != null && agent.Inventory != null ? agent.Inventory.WieldedSlot : 0);
-            bool wearing = Array.IndexOf(Weapons, held) >= 0;
-            bool watching = !wearing && held != Player.InventorySlot.None;
-            if (wearing) st.LastWeapon = held;
+            var held = agent != null && agent.Inventory != null ? agent.Inventory.WieldedSlot : Player.InventorySlot.None;
+            bool weaponInHand = Array.IndexOf(Weapons, held) >= 0;
+            bool otherInHand = !weaponInHand && held != Player.InventorySlot.None;
+            if (weaponInHand) st.LastWeapon = held;
             float now = UnityEngine.Time.unscaledTime;
 
             // What was asked and never taken out is given up.
@@ -677,17 +677,17 @@ namespace PadAssist
             var from = From(st, held);
 
             // The tool button steps through tool, pack and consumable.
-            InputAction stowing = InputAction.None;
+            InputAction request = InputAction.None;
             // In a frame, the tool button is asked first, then Main, Special and Melee's own
             // buttons, then the bumpers. The first request wins and the rest are dropped.
-            var stow = Table[n, (int) Act.Tool];
-            if (stow != InControl.InputControlType.None &&
-                pad.GetControl(stow) is { } stowCtl && stowCtl.WasPressed && Free(st, pad, stow))
-                stowing = NextBelow(agent, from);
+            var toolButton = Table[n, (int) Act.Tool];
+            if (toolButton != InControl.InputControlType.None &&
+                pad.GetControl(toolButton) is { } toolCtl && toolCtl.WasPressed && Free(st, pad, toolButton))
+                request = NextBelow(agent, from);
 
             // A weapon's own button takes it out.
             for (int i = 0; i < Weapons.Length; i++)
-                if (Read(n, pad, st, WeaponAct[i], 1) && stowing == InputAction.None) stowing = WeaponAction[i];
+                if (Read(n, pad, st, WeaponAct[i], 1) && request == InputAction.None) request = WeaponAction[i];
 
             // A bumper steps through the weapons. With anything else in hand,
             // it waits: let go, it steps; held a quarter of a second, it is a
@@ -709,7 +709,7 @@ namespace PadAssist
                 // while one let go at 10.10 steps.
                 if (press)
                 {
-                    if (watching) { st.Waits[i] = true; st.Since[i] = now; st.Of[i] = held; }
+                    if (otherInHand) { st.Waits[i] = true; st.Since[i] = now; st.Of[i] = held; }
                     else step = true;
                 }
                 else if (st.Waits[i])
@@ -722,18 +722,18 @@ namespace PadAssist
                 }
 
                 // Next weapon steps forward on the ring and Previous weapon steps back.
-                if (step && stowing == InputAction.None) stowing = Ring(agent, st, from, i == 0 ? 1 : -1);
+                if (step && request == InputAction.None) request = Ring(agent, st, from, i == 0 ? 1 : -1);
             }
 
             // What was asked waits for the game to ask for its action,
             // unless the player is talking.
-            if (stowing != InputAction.None && !Comms.Active(n))
+            if (request != InputAction.None && !Comms.Active(n))
             {
                 // A request waits at most PendFor seconds for the game to ask for its action. Its
                 // slot also stays as what is counted as wielded for AskedFor seconds.
-                st.Pending = stowing;
+                st.Pending = request;
                 st.PendingUntil = now + PendFor;
-                st.Asked = SlotOf(stowing);
+                st.Asked = SlotOf(request);
                 st.AskedAt = now;
             }
 
@@ -761,7 +761,7 @@ namespace PadAssist
         public static string HeldUseName(int n, Player.PlayerAgent agent)
         {
             if (!Wanted || n < 1 || n > 4) return null;
-            var held = (Player.InventorySlot) (byte) (agent != null && agent.Inventory != null ? agent.Inventory.WieldedSlot : 0);
+            var held = agent != null && agent.Inventory != null ? agent.Inventory.WieldedSlot : Player.InventorySlot.None;
             // Next weapon is preferred; Previous weapon is used only when Next weapon has no
             // button.
             if (held != Player.InventorySlot.None && Array.IndexOf(Weapons, held) < 0)
@@ -853,12 +853,12 @@ namespace PadAssist
             {
                 var wielded = agent.Inventory.WieldedSlot;
                 if (Array.IndexOf(Weapons, wielded) >= 0) st.LastWeapon = wielded;
-                for (int i2 = 0; i2 < 2; i2++)
+                for (int bumper = 0; bumper < 2; bumper++)
                 {
-                    var b = Table[n, i2 == 0 ? (int) Act.NextWeapon : (int) Act.PreviousWeapon];
+                    var b = Table[n, bumper == 0 ? (int) Act.NextWeapon : (int) Act.PreviousWeapon];
                     // Next weapon is checked before Previous weapon. If no bumper's step reaches
                     // the slot, the weapon's own button is the answer, which may be None.
-                    if (b != InControl.InputControlType.None && RingPick(pack, From(st, wielded), st, i2 == 0 ? 1 : -1) == i) return b;
+                    if (b != InControl.InputControlType.None && RingPick(pack, From(st, wielded), st, bumper == 0 ? 1 : -1) == i) return b;
                 }
             }
             return Table[n, (int) WeaponAct[i]];

@@ -196,9 +196,9 @@ internal static class InHand
         {
             return false;
         }
-        Player.InventorySlotAmmo packet = backpack.AmmoStorage.GetInventorySlotAmmo(agent.Inventory.WieldedSlot);
+        Player.InventorySlotAmmo ammo = backpack.AmmoStorage.GetInventorySlotAmmo(agent.Inventory.WieldedSlot);
         // Reserve ammo for the wielded slot; a reload needs at least one bullet there.
-        return packet != null && packet.BulletsInPack > 0;
+        return ammo != null && ammo.BulletsInPack > 0;
     }
 }
 

@@ -71,7 +71,7 @@ namespace PadAssist
             }
 
             // once every mod has loaded
-            IL2CPPChainloader.Instance.Finished += (Action)TerminalPad.KeepFromOthers;
+            IL2CPPChainloader.Instance.Finished += TerminalPad.KeepFromOthers;
 
             L.LogInfo($"{Name} {Version} loaded. On a controller: own buttons {(Settings.OwnButtons ? "on" : "off")} " +
                       $"({Buttons.Line(1)} for player 1), sprint toggle {(Settings.SprintToggle ? "on" : "off")}, " +

@@ -195,9 +195,9 @@ internal static class Pad
         // is null.
         if (Injected != Key.None)
         {
-            Key left = Injected;
+            Key injected = Injected;
             Injected = Key.None;
-            return left;
+            return injected;
         }
 
         if (pad == null)

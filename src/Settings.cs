@@ -113,7 +113,7 @@ public static class Settings
         string had = Text(config.ConfigFilePath);
 
         // Shared by Snap, Pull, Follow and Slowdown; Strength has its own 0 to 200.
-        var int01 = new AcceptableValueRange<int>(0, 100);
+        var percent = new AcceptableValueRange<int>(0, 100);
 
         // This is the first Bind. "had" has to be read before it, because from here on this
         // start's entries can be in the file, and Has() would then find every key.
@@ -152,15 +152,15 @@ public static class Settings
             new AcceptableValueRange<int>(0, 200)));
         _aimSnap = config.Bind("Aim assist", "Snap", 80, new ConfigDescription(
             "As aiming down the sights begins, the view glides this much of the way (percent) onto the enemy nearest the crosshair, " +
-                "once, and lets go. Aim again to go to the one then nearest.", int01));
+                "once, and lets go. Aim again to go to the one then nearest.", percent));
         _aimPull = config.Bind("Aim assist", "Pull", 35, new ConfigDescription(
             "While aiming down the sights: a steady pull to the enemy while the stick rests or is barely pushed; it also brings a gun's kick back. " +
-                "100 holds on firmly, 0 is none. Gone with the stick pushed well over half.", int01));
+                "100 holds on firmly, 0 is none. Gone with the stick pushed well over half.", percent));
         _aimFollow = config.Bind("Aim assist", "Follow", 50, new ConfigDescription(
             "The view goes along with this much (percent) of the enemy's own movement, so the crosshair stays where it was put on a moving enemy. " +
-                "Your own walking, crouching or climbing moves nothing.", int01));
+                "Your own walking, crouching or climbing moves nothing.", percent));
         _aimSlowdown = config.Bind("Aim assist", "Slowdown", 35, new ConfigDescription(
-            "The stick turns slower while the crosshair is on an enemy, so it isn't overshot: 100 takes most of the speed, 0 none.", int01));
+            "The stick turns slower while the crosshair is on an enemy, so it isn't overshot: 100 takes most of the speed, 0 none.", percent));
         _aimReach = config.Bind("Aim assist", "Reach", 8f, new ConfigDescription(
             "How far from the crosshair an enemy may be to be helped onto, in degrees (while aiming down the sights; less without). Smaller: only enemies almost aimed at.",
             new AcceptableValueRange<float>(1f, 30f)));
