@@ -6,10 +6,10 @@ namespace PadAssist
         // players are the same by their native object, as two wrappers of one player are not the same wrapper.
         private static bool Alive(Session s)
         {
-            var t = s.T;
-            if (t == null || t.WasCollected || s.P == null) return false;
+            var t = s.Terminal;
+            if (t == null || t.WasCollected || s.Agent == null) return false;
             var user = t.m_localInteractionSource;
-            return user != null && user.Pointer == s.P.Pointer &&
+            return user != null && user.Pointer == s.Agent.Pointer &&
                 GameStateManager.CurrentStateName == eGameStateName.InLevel;
         }
     }

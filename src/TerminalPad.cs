@@ -17,8 +17,8 @@ namespace PadAssist
     {
         internal class Session
         {
-            public LG_ComputerTerminal T;
-            public PlayerAgent P;
+            public LG_ComputerTerminal Terminal;
+            public PlayerAgent Agent;
             public bool Shown;
             public bool Leaving;
             public bool Letters;
@@ -29,10 +29,10 @@ namespace PadAssist
             /// This is -1 until Open has saved the screen's line count; End restores only a
             /// positive value.
             /// </summary>
-            public int Lines0 = -1;
+            public int SavedLines = -1;
             public int Width = 60;
             public float ReadAt;
-            public string Key = "";
+            public string Signature = "";
             public readonly Pad.Repeat Repeat = new Pad.Repeat();
             public readonly TerminalMenu Menu = new TerminalMenu();
             public Choice Choice = new Choice();
@@ -95,8 +95,8 @@ namespace PadAssist
         static bool Shown(uint terminal)
         {
             foreach (var session in Sessions.Values)
-                if (session.Shown && !session.Leaving && session.T != null &&
-                    session.T.SyncID == terminal) return true;
+                if (session.Shown && !session.Leaving && session.Terminal != null &&
+                    session.Terminal.SyncID == terminal) return true;
             return false;
         }
 
@@ -133,10 +133,10 @@ namespace PadAssist
             try
             {
                 s.Menu.Remove();
-                // Lines0 is only above zero once Open got past Make, so a session that never drew
+                // SavedLines is only above zero once Open got past Make, so a session that never drew
                 // its menu leaves the screen's lines as they were.
-                if (s.Lines0 > 0 && s.T != null && s.T.m_command != null)
-                    s.T.m_command.m_maxLines = s.Lines0;
+                if (s.SavedLines > 0 && s.Terminal != null && s.Terminal.m_command != null)
+                    s.Terminal.m_command.m_maxLines = s.SavedLines;
             }
             catch (Exception e)
             {
@@ -149,26 +149,26 @@ namespace PadAssist
         static void Open(Session s)
         {
             s.Shown = true;
-            // If Make fails, Shown stays true but Lines0 stays -1, so Step calls Open again on the
+            // If Make fails, Shown stays true but SavedLines stays -1, so Step calls Open again on the
             // next frame and the screen's lines are left untouched until the menu exists.
-            if (!s.Menu.Make(s.T)) return;
+            if (!s.Menu.Make(s.Terminal)) return;
 
-            var ci = s.T.m_command;
+            var ci = s.Terminal.m_command;
             s.Width = Math.Max(30, ci.GetMaxLineLength());
-            s.Lines0 = ci.m_maxLines;
+            s.SavedLines = ci.m_maxLines;
             // The screen gives up 7 rows, but never drops below 6: 20 lines become 13 and the menu
             // starts at row 15, while 10 lines become 6.
-            ci.m_maxLines = Math.Max(6, s.Lines0 - 6 - 1);
+            ci.m_maxLines = Math.Max(6, s.SavedLines - TerminalMenu.Rows - 1);
             s.Row = ci.m_maxLines + 2;
-            Plugin.L.LogInfo("terminal " + s.T.PublicName + ": the menu shown (" + s.Width + " letters wide; " +
-                "the screen's lines " + s.Lines0 + " -> " + ci.m_maxLines + ")");
+            Plugin.L.LogInfo("terminal " + s.Terminal.PublicName + ": the menu shown (" + s.Width + " letters wide; " +
+                "the screen's lines " + s.SavedLines + " -> " + ci.m_maxLines + ")");
         }
 
         static void Step(Session s)
         {
             if (!Alive(s)) { End(s); return; }
 
-            var t = s.T;
+            var t = s.Terminal;
             var now = Time.unscaledTime;
             // The screen is read into the notebook at most every 0.25 s.
             if (now >= s.ReadAt)
@@ -177,7 +177,7 @@ namespace PadAssist
                 Notebook.Read(t);
             }
 
-            var key = Pad.Read(Pad.Of(s.P), s.Repeat);
+            var key = Pad.Read(Pad.Of(s.Agent), s.Repeat);
             // The first button only opens the menu and is used up, so it does nothing else.
             if (!s.Shown)
             {
@@ -185,11 +185,11 @@ namespace PadAssist
                 Open(s);
                 key = Key.None;
             }
-            else if (s.Lines0 < 0) Open(s);
+            else if (s.SavedLines < 0) Open(s);
 
             if (s.Leaving) { s.Menu.Show(""); return; }
 
-            var slot = Players.Now.NumberOf(s.P);
+            var slot = Players.Now.NumberOf(s.Agent);
             var south = Settings.SouthOf(slot);
             var east = Settings.EastOf(slot);
             var west = Settings.WestOf(slot);
@@ -225,16 +225,16 @@ namespace PadAssist
                 case TERM_State.EnterPassword:
                     var code = t.CurrentStateName == TERM_State.EnterPassword;
                     var cur = t.m_currentLine ?? "";
-                    var ch = TerminalWords.For(t, cur, code);
-                    var letters = s.Letters || ch.Items.Count == 0;
-                    var keys = letters ? LetterKeys : ch.Items;
+                    var choice = TerminalWords.For(t, cur, code);
+                    var letters = s.Letters || choice.Items.Count == 0;
+                    var keys = letters ? LetterKeys : choice.Items;
                     // The signature covers mode, typed fragment, title and count, as in "L|" +
                     // title + "|40" for letters. When any part changes, the selection and the
                     // scroll go back to the start.
-                    var re = (letters ? "L|" : "W|" + ch.Typed + "|") + ch.Title + "|" + keys.Count;
-                    if (re != s.Key) { s.Key = re; s.Selected = 0; s.Top = 0; }
+                    var signature = (letters ? "L|" : "W|" + choice.Typed + "|") + choice.Title + "|" + keys.Count;
+                    if (signature != s.Signature) { s.Signature = signature; s.Selected = 0; s.Top = 0; }
 
-                    var shown = TerminalMenu.Columns(keys, s.Width, letters ? 13 : 6);
+                    var columns = TerminalMenu.Columns(keys, s.Width, letters ? 13 : 6);
                     // On an empty list the selection is held at 0.
                     s.Selected = Mathf.Clamp(s.Selected, 0, Math.Max(0, keys.Count - 1));
                     switch (key)
@@ -243,15 +243,15 @@ namespace PadAssist
                         case Key.Right: if (s.Selected < keys.Count - 1) s.Selected++; break;
                         // Up and Down move by one row of shown columns. Up does nothing on the
                         // first row, and Down stops at the last item.
-                        case Key.Up: if (s.Selected >= shown) s.Selected -= shown; break;
-                        case Key.Down: s.Selected = Math.Min(keys.Count - 1, s.Selected + shown); break;
+                        case Key.Up: if (s.Selected >= columns) s.Selected -= columns; break;
+                        case Key.Down: s.Selected = Math.Min(keys.Count - 1, s.Selected + columns); break;
                         case Key.Pick:
                             if (keys.Count > 0)
                             {
                                 if (letters)
                                 {
-                                    var ch1 = keys[s.Selected] == Space ? " " : keys[s.Selected];
-                                    Write(t, cur + ch1);
+                                    var letter = keys[s.Selected] == Space ? " " : keys[s.Selected];
+                                    Write(t, cur + letter);
                                 }
                                 else
                                 {
@@ -259,11 +259,11 @@ namespace PadAssist
                                     // The typed fragment is replaced by the whole word. For a line
                                     // "LIS" with Typed "LIS" and the word "LIST", the line becomes
                                     // "LIST".
-                                    var line = cur.Substring(0, cur.Length - ch.Typed.Length) + w;
+                                    var line = cur.Substring(0, cur.Length - choice.Typed.Length) + w;
                                     // A word that Runs accepts is entered at once when RunAtPick
                                     // is set. Any other word gets a trailing space, ready for the
                                     // next word.
-                                    if (Settings.RunAtPick && ch.Runs(w))
+                                    if (Settings.RunAtPick && choice.Runs(w))
                                     {
                                         Write(t, line);
                                         Run(s);
@@ -275,11 +275,11 @@ namespace PadAssist
                         case Key.Back:
                             if (cur.Length == 0)
                             {
-                                if (s.Letters && ch.Items.Count > 0) s.Letters = false;
+                                if (s.Letters && choice.Items.Count > 0) s.Letters = false;
                                 else Leave(s);
                             }
                             else if (letters) Write(t, cur.Substring(0, cur.Length - 1));
-                            else if (ch.Typed.Length > 0) Write(t, cur.Substring(0, cur.Length - ch.Typed.Length));
+                            else if (choice.Typed.Length > 0) Write(t, cur.Substring(0, cur.Length - choice.Typed.Length));
                             else
                             {
                                 // With no fragment, the last whole word goes. "PING ABC " trims to
@@ -311,35 +311,35 @@ namespace PadAssist
                     {
                         cur = t.m_currentLine ?? "";
                         code = t.CurrentStateName == TERM_State.EnterPassword;
-                        ch = TerminalWords.For(t, cur, code);
-                        letters = s.Letters || ch.Items.Count == 0;
-                        keys = letters ? LetterKeys : ch.Items;
-                        re = (letters ? "L|" : "W|" + ch.Typed + "|") + ch.Title + "|" + keys.Count;
-                        if (re != s.Key) { s.Key = re; s.Selected = 0; s.Top = 0; }
-                        shown = TerminalMenu.Columns(keys, s.Width, letters ? 13 : 6);
+                        choice = TerminalWords.For(t, cur, code);
+                        letters = s.Letters || choice.Items.Count == 0;
+                        keys = letters ? LetterKeys : choice.Items;
+                        signature = (letters ? "L|" : "W|" + choice.Typed + "|") + choice.Title + "|" + keys.Count;
+                        if (signature != s.Signature) { s.Signature = signature; s.Selected = 0; s.Top = 0; }
+                        columns = TerminalMenu.Columns(keys, s.Width, letters ? 13 : 6);
                         s.Selected = Mathf.Clamp(s.Selected, 0, Math.Max(0, keys.Count - 1));
                     }
-                    s.Choice = ch;
+                    s.Choice = choice;
                     s.Items = keys;
-                    var back = cur.Length == 0 ? (s.Letters && ch.Items.Count > 0 ? "words" : "leave")
+                    var back = cur.Length == 0 ? (s.Letters && choice.Items.Count > 0 ? "words" : "leave")
                         : letters ? "delete" : "back";
                     string title, legend;
                     if (letters)
                     {
-                        title = ch.Title.Length > 0 ? "LETTERS for " + ch.Title : "LETTERS";
-                        if (ch.Items.Count > 0) title += "  (" + ch.Items.Count + " fit: " + north + ")";
-                        else if (ch.Typed.Length > 0 && !s.Letters) title += "  (nothing known fits)";
+                        title = choice.Title.Length > 0 ? "LETTERS for " + choice.Title : "LETTERS";
+                        if (choice.Items.Count > 0) title += "  (" + choice.Items.Count + " fit: " + north + ")";
+                        else if (choice.Typed.Length > 0 && !s.Letters) title += "  (nothing known fits)";
                         legend = south + " type   " + east + " " + back + "   " + west + " enter"
-                            + (ch.Items.Count > 0 ? "   " + north + " words" : "") + "   SP = space";
+                            + (choice.Items.Count > 0 ? "   " + north + " words" : "") + "   SP = space";
                     }
                     else
                     {
-                        title = ch.Title;
+                        title = choice.Title;
                         legend = south + " pick   " + east + " " + back + "   " + west + " enter   " + north + " letters"
                             + (code ? "" : "   LB RB earlier lines");
                     }
                     s.Menu.Show(TerminalMenu.Text(s.Row, title, keys, s.Selected, ref s.Top,
-                        shown, s.Width, legend, ""));
+                        columns, s.Width, legend, ""));
                     return;
             }
 
@@ -361,7 +361,7 @@ namespace PadAssist
 
         static void Run(Session s)
         {
-            var t = s.T;
+            var t = s.Terminal;
             // Every Enter goes back to the word menu.
             s.Letters = false;
 
@@ -401,7 +401,7 @@ namespace PadAssist
         static void Leave(Session s)
         {
             s.Leaving = true;
-            s.T.ExitFPSView();
+            s.Terminal.ExitFPSView();
         }
 
         [HarmonyPatch(typeof(LG_ComputerTerminal), "EnterFPSView")]
@@ -418,7 +418,7 @@ namespace PadAssist
                     // count is put back before the new session saves its own.
                     if (Sessions.TryGetValue(__instance.Pointer, out var old)) End(old);
 
-                    var s = new Session { T = __instance, P = p,
+                    var s = new Session { Terminal = __instance, Agent = p,
                         Shown = Pad.JustUsed(Pad.Of(p)) || Time.unscaledTime < ShownUntil };
                     Sessions[__instance.Pointer] = s;
                     Plugin.L.LogInfo("terminal " + __instance.PublicName + ": entered" +

@@ -103,9 +103,9 @@ internal static class TerminalWords
 			{
 				List<(string, TERM_Command)> commands = Commands(t);
 				c.Title = "COMMAND";
-				string node = Notebook.NameOf(t);
-				if (KeyWaits(node)) c.Title += "   a password's key is in this terminal's logs: READ it";
-				else if (Notebook.PartAt.TryGetValue(node, out string part)) c.Title += "   password part noted: " + part.Replace('-', '_');
+				string name = Notebook.NameOf(t);
+				if (KeyWaits(name)) c.Title += "   a password's key is in this terminal's logs: READ it";
+				else if (Notebook.PartAt.TryGetValue(name, out string part)) c.Title += "   password part noted: " + part.Replace('-', '_');
 				foreach (var (w, _) in commands) c.Items.Add(w);
 				// Only a command that takes no argument runs when picked; any other waits for its
 				// next word.
@@ -208,9 +208,9 @@ internal static class TerminalWords
 				ReactorWaveData waveData = reactor != null ? reactor.m_currentWaveData : null;
 				// With no reactor, the status counts as idle, so the reactor is not asking for a
 				// code.
-				eReactorStatus why = reactor != null ? reactor.m_currentState.status : eReactorStatus.Inactive_Idle;
+				eReactorStatus status = reactor != null ? reactor.m_currentState.status : eReactorStatus.Inactive_Idle;
 				// The code stands in the reactor once it waits for it.
-				bool asking = why == eReactorStatus.Startup_waitForVerify || why == eReactorStatus.Shutdown_waitForVerify;
+				bool asking = status == eReactorStatus.Startup_waitForVerify || status == eReactorStatus.Shutdown_waitForVerify;
 				// A wave without a verification terminal keeps its code in the reactor itself;
 				// otherwise the code sits in a log elsewhere.
 				if (waveData != null && !waveData.HasVerificationTerminal)
@@ -275,12 +275,12 @@ internal static class TerminalWords
 			if (LG_ComputerTerminalCommandInterpreter.CommandIsAlwaysHidden(c) || t.CommandIsHidden(c)) continue;
 			if (interpreter.TryGetCommandName(c, ref word) && !string.IsNullOrWhiteSpace(word)) found.Add((word.ToUpperInvariant(), c));
 		}
-		bool key = KeyWaits(Notebook.NameOf(t));
+		bool keyWaits = KeyWaits(Notebook.NameOf(t));
 		found.Sort((a, b) =>
 		{
 			// While a key log waits here, READ gets -1, ahead of the rank-0 commands, so it leads
 			// the list.
-			int ra = key && a.Item2 == TERM_Command.ReadLog ? -1 : Rank(a.Item2), rb = key && b.Item2 == TERM_Command.ReadLog ? -1 : Rank(b.Item2);
+			int ra = keyWaits && a.Item2 == TERM_Command.ReadLog ? -1 : Rank(a.Item2), rb = keyWaits && b.Item2 == TERM_Command.ReadLog ? -1 : Rank(b.Item2);
 			// Equal ranks fall back to an ordinal name compare, so the order stays the same from
 			// call to call.
 			return ra == rb ? string.CompareOrdinal(a.Item1, b.Item1) : ra.CompareTo(rb);
@@ -344,17 +344,17 @@ internal static class TerminalWords
 	// this floor, then the game's keywords in order.
 	private static List<string> Filters(LG_ComputerTerminal t)
 	{
-		WordsFound a;
-		a.Found = new List<string>();
+		WordsFound words;
+		words.Found = new List<string>();
 		List<string> zones = new List<string>();
 		LG_Floor floor = Builder.CurrentFloor;
 		if (floor != null && floor.allZones != null) foreach (var zone in floor.allZones) if (zone != null) zones.Add("ZONE_" + zone.Alias);
 		LG_Zone own = t.SpawnNode?.m_zone;
-		if (own != null) Classify("ZONE_" + own.Alias, ref a);
+		if (own != null) Classify("ZONE_" + own.Alias, ref words);
 		foreach (eFloorInventoryObjectType kind in Enum.GetValues(typeof(eFloorInventoryObjectType)))
-			if (kind != eFloorInventoryObjectType.NONE) Classify(t.m_command.GetLocalizedFloorItemType(kind), ref a);
+			if (kind != eFloorInventoryObjectType.NONE) Classify(t.m_command.GetLocalizedFloorItemType(kind), ref words);
 		// Only noted zones that exist on the current floor are offered.
-		foreach (string zone in Notebook.Zones) if (zones.Contains(zone)) Classify(zone, ref a);
+		foreach (string zone in Notebook.Zones) if (zones.Contains(zone)) Classify(zone, ref words);
 		List<string> auto = new List<string>();
 		try
 		{
@@ -371,20 +371,20 @@ internal static class TerminalWords
 		}
 		catch (Exception e) { if (_errors++ < 5) Plugin.L.LogError($"terminal words: the item kinds: {e.Message}"); }
 		auto.Sort(string.CompareOrdinal);
-		foreach (string kw in auto) Classify(kw, ref a);
-		return a.Found;
+		foreach (string kw in auto) Classify(kw, ref words);
+		return words.Found;
 	}
 
 	// A word with a space or a no-break space inside is left out; the rest is cleaned
 	// and added once.
-	private static void Classify(string raw, ref WordsFound a)
+	private static void Classify(string raw, ref WordsFound words)
 	{
 		string word = Tags.Replace(raw ?? "", "").Trim();
 		// The line is split on spaces, so a word holding one could never be matched as a single
 		// word.
 		foreach (char c in word) if (char.IsWhiteSpace(c) || c == '\u00A0') return;
 		word = Clean(word);
-		if (word.Length > 0 && !a.Found.Contains(word)) a.Found.Add(word);
+		if (word.Length > 0 && !words.Found.Contains(word)) words.Found.Add(word);
 	}
 
 	private struct WordsFound { public List<string> Found; }
