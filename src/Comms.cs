@@ -13,7 +13,7 @@ namespace PadAssist;
 public static partial class Comms
 {
     /// <summary>
-    /// The first and repeat intervals for held buttons; nothing in this file reads them.
+    /// The first and repeat intervals for held buttons, read by Drive.
     /// </summary>
     private const float FirstRepeat = 0.4f;
 

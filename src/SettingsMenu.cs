@@ -100,9 +100,9 @@ static class SettingsMenu
         }
     }
 
-    // Added once, when the mods tab is built, below a gap
     private static int _errors;
 
+    // Added once, when the mods tab is built, below a gap
     [HarmonyPatch(typeof(CM_PageSettings), nameof(CM_PageSettings.CreateSubmenu))]
     private static class Fields
     {

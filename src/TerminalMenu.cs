@@ -18,14 +18,14 @@ internal class TerminalMenu
     public const int Rows = 6;         // lines in the box
     public const int GridRows = 4;     // rows of the listing
 
-    /// <summary>Put something on the terminal to draw the menu on: a copy of
-    /// one of its own screens, so the colours and font are theirs.</summary>
     private GameObject? _object;
     private TMPro.TextMeshPro? _text;
     private string? _shown;
 
     public string Shown => _shown ?? "";
 
+    /// <summary>Put something on the terminal to draw the menu on: a copy of
+    /// one of its own screens, so the colours and font are theirs.</summary>
     public bool Make(LG_ComputerTerminal terminal)
     {
         var source = terminal.m_text;
