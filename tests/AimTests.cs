@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests;
 
-// Issue 9: the aim assist on the giant of the example's level.
+// The aim assist on the giant of the example's level.
 public class AimTests
 {
     static Host H => Game.Host;

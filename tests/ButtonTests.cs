@@ -7,7 +7,7 @@ using InControl;
 
 namespace Tests;
 
-// Jobs 3 to 6: the game's button questions answered from the player's own buttons, the bumpers, the names, sprint toggle.
+// The game's button questions answered from the player's own buttons, the bumpers, the names, sprint toggle.
 public class ButtonTests
 {
     // Each test in a fresh level: no menu left open, nothing held.

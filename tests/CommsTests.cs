@@ -4,7 +4,7 @@ using InControl;
 
 namespace Tests;
 
-// Issue 6: the communication menu on a controller: Back opens it, the D-pad moves, A picks, B steps back.
+// The communication menu on a controller: Back opens it, the D-pad moves, A picks, B steps back.
 public class CommsTests
 {
     public CommsTests() => _ = Game.Host;

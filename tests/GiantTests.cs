@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests;
 
-// Job 10: a controller player's melee on a giant, from any side, passed on to a part that can break.
+// A controller player's melee on a giant, from any side, passed on to a part that can break.
 public class GiantTests
 {
     // A fresh level, the giant 2 m ahead, the pad just used

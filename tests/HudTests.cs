@@ -4,7 +4,7 @@ using InControl;
 
 namespace Tests;
 
-// Issue 8: the buttons in the game's HUD, beside the inventory lines, the flashlight and under the objectives.
+// The buttons in the game's HUD, beside the inventory lines, the flashlight and under the objectives.
 public class HudTests
 {
     public HudTests() => _ = Game.Host;

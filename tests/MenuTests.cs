@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests;
 
-// Job 14: the main menu on the D-pad, B as a click beside.
+// The main menu on the D-pad, B as a click beside.
 public class MenuTests
 {
     // The button the game's cursor hovers after the lines run, as `show menu` tells it.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests;
 
-// Jobs 11 and 12: the mods tab with the giants switches, and the CONTROLLERS tab, on the game's settings page.
+// The mods tab with the giants switches, and the CONTROLLERS tab, on the game's settings page.
 public class SettingsPageTests
 {
     public SettingsPageTests() => _ = Game.Host;
